@@ -1,0 +1,17 @@
+using System;
+using Xamarin.Forms;
+
+namespace eduReader.Helpers
+{
+    class AnimationWebView : WebView
+    {
+        public static readonly BindableProperty UriProperty = BindableProperty.Create("Uri", typeof(string), typeof(AnimationWebView), default(string), BindingMode.OneWay, null, null, null, null, null);
+
+
+        public string Uri
+        {
+            get { return (string)GetValue(UriProperty); }
+            set { SetValue(UriProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace eduReader.Helpers
+{
+    public interface IBaseUrl
+    {
+        string Get();
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace eduReader.Helpers
+{
+    public interface ISQLite
+   {
+       SQLiteConnection GetConnection();
+   }
+}

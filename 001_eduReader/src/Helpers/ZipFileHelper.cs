@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Threading.Tasks;
+using PCLStorage;
+
+namespace eduReader.Helpers
+{
+    static class ZipFileHelper
+    {
+        public static async Task<string> ExtractZipFile(string ZipFileName)
+        {
+            IFolder Mediafolder = await StorageHelper.GetUserMediaFolder();
+
+            string NewFolderName = ZipFileName.Substring(0, ZipFileName.IndexOf('.'));
+
+            IFolder NewFolder = await Mediafolder.CreateFolderAsync(NewFolderName, CreationCollisionOption.OpenIfExists);
+
+            IFile file = await StorageHelper.GetMediaItemFile(ZipFileName);
+
+            using (Stream memStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+            {
+                using (ZipArchive zip = new ZipArchive(memStream))
+                {
+                    List<string> UsedFolders = new List<string>();
+
+                    foreach (ZipArchiveEntry entry in zip.Entries)
+                    {
+                        if (!IsRelativeEntryPath(entry.FullName))
+                        {
+                            continue;
+                        }
+
+                        List<int> Folders = new List<int>(); //Used to store the length of all the folders in the entry
+
+                        for (int n = 0; n < entry.FullName.Length; n++)
+                        {
+                            if (entry.FullName[n] == '/')
+                            {
+                                Folders.Add(n);
+                            }
+                        }
+
+                        if (Folders.Count > 0)
+                        {
+                            foreach (int number in Folders)
+                            {
+                                string directoryxname = entry.FullName.Substring(0, number);
+                                if (UsedFolders.IndexOf(directoryxname) == -1)
+                                {
+                                    await NewFolder.CreateFolderAsync(directoryxname, CreationCollisionOption.OpenIfExists);
+                                    UsedFolders.Add(directoryxname);
+                                }
+                            }
+
+                        }
+
+                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(entry.FullName, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        {
+                            await entry.Open().CopyToAsync(outPutStream);
+                        }
+
+                    }
+
+                    return NewFolder.Path;
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Extract a downloaded assessment zip file
+        /// </summary>
+        /// <param name="ZipFileName"></param>
+        /// <returns>The path of the extracted folder</returns>
+        public static async Task<string> ExtractAssessmentZipFile(string ZipFileName)
+        {
+            IFolder Mediafolder = await StorageHelper.GetUserAssessmentFolder();
+
+            string NewFolderName = ZipFileName.Substring(0, ZipFileName.IndexOf('.'));
+
+            IFolder NewFolder = await Mediafolder.CreateFolderAsync(NewFolderName, CreationCollisionOption.OpenIfExists);
+
+            IFile file = await StorageHelper.GeAssessmentItemFile(ZipFileName);
+
+            using (Stream memStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+            {
+                using (ZipArchive zip = new ZipArchive(memStream))
+                {
+                    List<string> UsedFolders = new List<string>();
+
+                    foreach (ZipArchiveEntry entry in zip.Entries)
+                    {
+                        string FullEntry = entry.FullName;
+                        FullEntry = FullEntry.Replace('\\', '/');
+
+                        if (!IsRelativeEntryPath(FullEntry))
+                        {
+                            continue;
+                        }
+
+                        List<int> Folders = new List<int>(); //Used to store the length of all the folders in the entry
+
+                        for (int n = 0; n < FullEntry.Length; n++)
+                        {
+                            if (FullEntry[n] == '/' || FullEntry[n] == '\\')
+                            {
+                                Folders.Add(n);
+                            }
+                        }
+
+                        if (Folders.Count > 0)
+                        {
+                            foreach (int number in Folders)
+                            {
+                                string directoryxname = FullEntry.Substring(0, number);
+                                if (UsedFolders.IndexOf(directoryxname) == -1)
+                                {
+                                    await NewFolder.CreateFolderAsync(directoryxname, CreationCollisionOption.OpenIfExists);
+                                    UsedFolders.Add(directoryxname);
+                                }
+                            }
+
+                        }
+
+                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(FullEntry, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        {
+                            await entry.Open().CopyToAsync(outPutStream);
+                        }
+
+                    }
+
+                    return NewFolder.Path;
+                }
+            }
+
+        }
+
+        private static bool IsRelativeEntryPath(string entryName)
+        {
+            string normalized = entryName.Replace('\\', '/');
+            if (normalized.StartsWith("/") || Path.IsPathRooted(normalized))
+            {
+                return false;
+            }
+            foreach (string segment in normalized.Split('/'))
+            {
+                if (segment == "..")
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

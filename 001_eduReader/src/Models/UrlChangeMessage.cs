@@ -1,0 +1,7 @@
+namespace eduReader.Models
+{
+    public class UrlChangeMessage
+    {
+        public int GarbageFieldHere { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using eduReader.Helpers;
+
+namespace eduReader.Droid
+{
+    public class BaseUrl_Android : IBaseUrl
+    {
+        public string Get() { return "file:///android_asset/"; }
+    }
+}

@@ -1,0 +1,33 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms;
+using eduReader.Helpers;
+using Newtonsoft.Json;
+using static eduReader.droid.HelperClass;
+using eduReader.Messages.Messages;
+
+namespace eduReader.droid
+{
+    [Service]
+    class Downloader : Service
+    {
+        public override IBinder OnBind(Intent intent)
+        {
+            return null;
+        }
+
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            var url = (intent.GetStringExtra("url")) as string;
+            var storagelocation = JsonConvert.DeserializeObject<StorageLocationClass>(intent.GetStringExtra("storelocation"));
+            string videoTitle = intent.GetStringExtra("videoTitle");
+            VideoHelper videoHelper = new VideoHelper();
+            videoHelper.DownloadVideoAsync(url, storagelocation, videoTitle).ContinueWith(filePath =>
+            {
+                MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.Result }, "DownloadFinishMessage");
+            });
+            return StartCommandResult.Sticky;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Android.App;
+using Android.OS;
+using eduReader.Helpers;
+
+namespace eduReader.Droid
+{
+    public class ICloseAndroid_Droid : ICloseAndroid
+    {
+        public ICloseAndroid_Droid()
+        {
+        }
+
+        public void CloseApp()
+        {
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+        }
+    }
+}

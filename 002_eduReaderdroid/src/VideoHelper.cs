@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Icu.Text;
+using Android.OS;
+using Android.Support.V4.App;
+using Java.Net;
+using PCLStorage;
+using Xamarin.Forms;
+
+
+namespace eduReader.droid
+{
+    class VideoHelper
+    {
+        public FileSystemFolder storelocation;
+
+        public Task<string> DownloadVideoAsync(string url, HelperClass.StorageLocationClass storelocation, string videoTitle)
+        {
+            this.storelocation = new FileSystemFolder(storelocation.Path);
+            return Task.Run(() => DownloadVideo(url, videoTitle));
+        }
+        private async Task<string> DownloadVideo(string url, string videoTitle)
+        {
+            string filePath = "";
+            try
+            {
+                var builder = new NotificationCompat.Builder(Android.App.Application.Context, "DownloadChannel")
+                  .SetContentTitle("eduReader Downloading...")
+                  .SetContentText(videoTitle)
+                  .SetProgress(0, 0, true)
+                  .SetSmallIcon(Resource.Drawable.ic_launcher)
+                  .SetSound(null);
+
+                var notification = builder.Build();
+                var notificationManager = Android.App.Application.Context.GetSystemService(Context.NotificationService) as Android.App.NotificationManager;
+                notificationManager.Notify(0, notification);
+
+                string FinalFileitemName = url.ToString().Substring(url.ToString().LastIndexOf('/') + 1);
+                string tempFileitemName = FinalFileitemName.Substring(0, FinalFileitemName.IndexOf("."));
+                filePath = System.IO.Path.Combine(storelocation.Path, tempFileitemName + ".tmp");
+                using (MemoryStream memStream = new MemoryStream())
+                {
+                    
+                    using (URL videoUrl = new URL(url))
+                    {
+                        URLConnection ucon = videoUrl.OpenConnection();
+                        ucon.Connect();
+                        int lenghtOfFile = ucon.ContentLength;
+                        Java.IO.InputStream input = new Java.IO.BufferedInputStream(videoUrl.OpenStream(), lenghtOfFile);
+                        Java.IO.OutputStream output = new Java.IO.FileOutputStream(filePath);
+
+                        byte[] data = new byte[4096];
+                        long total = 0;
+                        int count;
+
+                        while ((count = input.Read(data)) > 0)
+                        {
+                            total += count;
+                            MessagingCenter.Send((object)((float)total / (float)lenghtOfFile), "DownloadProgressMessage");
+                            output.Write(data, 0, count);
+                        }
+                        if (total != lenghtOfFile)
+                            File.Delete(filePath);
+                        else if (total == lenghtOfFile)
+                        {
+                            try
+                            {
+                                //RENAMING FROM TMP TO ACTUAL FILE EXTENSION
+                                var cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                                var cancellationToken = cancellationTokenSource.Token;
+                                var filename = await storelocation.GetFileAsync(tempFileitemName + ".tmp", cancellationToken);
+                                await filename.RenameAsync(FinalFileitemName, NameCollisionOption.ReplaceExisting);
+                            }
+                            catch (Exception e)
+                            {
+                                File.Delete(filePath);
+                            }
+                        }
+                        output.Flush();
+                        output.Close();
+                        input.Close();
+                    }
+                }
+                //send the file path back to the subscribers
+                MessagingCenter.Send((object)filePath, "DownloadFinishMessage");
+                builder.SetContentText("Complete");
+                builder.SetProgress(1, 1, false);
+                notification = builder.Build();
+                notificationManager.Notify(0, notification);
+
+            }
+            catch (Exception error)
+            {
+                // Handle any errors
+                Android.Util.Log.WriteLine(Android.Util.LogPriority.Error, "GetImageFromBitmap Error", error.Message);
+                File.Delete(filePath);
+            }
+            return filePath;
+        }
+
+    }
+}
