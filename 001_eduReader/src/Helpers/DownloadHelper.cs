@@ -78,10 +78,11 @@ namespace eduReader.Helpers
             var handler = new HttpClient() { Timeout = TimeSpan.FromSeconds(1000) };
             try
             {
-                using (var stream = await handler.GetStreamAsync(DownloadPath))
+                using (var response = (await handler.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
-                    totalBytes = stream.Length;
+                    totalBytes = (long)response.Content.Headers.ContentLength;
                     while (true)
                     {
                         var read = await stream.ReadAsync(buffer, 0, buffer.Length);
@@ -178,10 +179,11 @@ namespace eduReader.Helpers
             var handler = new HttpClient();
             try
             {
-                using (var stream = await handler.GetStreamAsync(MediaRootPath))
+                using (var response = (await handler.GetAsync(MediaRootPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
-                    totalBytes = stream.Length;
+                    totalBytes = (long)response.Content.Headers.ContentLength;
                     while (true)
                     {
                         var read = await stream.ReadAsync(buffer, 0, buffer.Length);
@@ -268,10 +270,11 @@ namespace eduReader.Helpers
             var handler = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
             try
             {
-                using (var stream = await handler.GetStreamAsync(DownloadPath))
+                using (var response = (await handler.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
-                    totalBytes = stream.Length;
+                    totalBytes = (long)response.Content.Headers.ContentLength;
                     while (true)
                     {
                         var read = await stream.ReadAsync(buffer, 0, buffer.Length);

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using eduReader.Models;
-using eduReader.Services;
 using eduReader.ViewModels;
 
 namespace eduReader.Views

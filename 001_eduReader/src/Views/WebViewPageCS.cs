@@ -11,6 +11,8 @@ using eduReader.Helpers;
 using eduReader.Models;
 using eduReader;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Slider = Xamarin.Forms.Slider;
+using Entry = Xamarin.Forms.Entry;
 using eduReader.Views.ReaderPartials;
 
 namespace eduReader.Views

@@ -1,5 +1,4 @@
 using System;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 
 namespace eduReader.Views.Developer

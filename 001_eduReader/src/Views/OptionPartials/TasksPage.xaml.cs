@@ -13,7 +13,6 @@ using System.Linq;
 using Xamarin.Forms;
 using eduReader.Models;
 
-using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 
 using eduReader.ViewModels;
@@ -21,7 +20,6 @@ using eduReader.Helpers;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-using FFImageLoading.Config;
 
 namespace eduReader.Views.OptionPartials
 {
