@@ -1019,7 +1019,7 @@ namespace eduReader.Helpers
                 var SavedItems = database.Table<AssessmentSplit>().ToList();
                 foreach (var item in SavedItems)
                 {
-
+                    Console.WriteLine($"{item.OfflineId} {item.AssessmentId} {item.ProductName} page {item.PageNumber} unit {item.UnitNumber}");
                 }
 
             }

@@ -422,6 +422,10 @@ namespace eduReader.Helpers
                 IFolder UserLocalStorage = await FileSystem.Current.LocalStorage.GetFolderAsync("Covers");
                 IList<IFile> files = await UserLocalStorage.GetFilesAsync();
 
+                foreach (IFile file in files)
+                {
+                    Console.WriteLine(file.Name);
+                }
             }
 
             catch (Exception e)
@@ -457,7 +461,7 @@ namespace eduReader.Helpers
 
                 foreach (var f in folder)
                 {
-
+                    Console.WriteLine(f.Name);
                 }
 
             }

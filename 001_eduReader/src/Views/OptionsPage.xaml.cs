@@ -86,6 +86,11 @@ namespace eduReader.Views
             });
         }
 
+        async void OpenDeveloperView(object sender, System.EventArgs e)
+        {
+            await Navigation.PushAsync(new Developer.DeveloperView());
+        }
+
         protected override bool OnBackButtonPressed()
         {
             if (Xamarin.Forms.Device.RuntimePlatform == "Android")

@@ -54,6 +54,16 @@ namespace eduReader.Views
 			};
 
 			btnOpenTasks.GestureRecognizers.Add (TasksSettings);
+
+			//***Open Periodic Table***
+			var PeriodicTableSettings = new TapGestureRecognizer ();
+			PeriodicTableSettings.Tapped += async (object sender,EventArgs e ) => {
+				IgnoreDissapearing = true;
+				await Navigation.PushAsync (new OptionPartials.PeriodicTablePage (), true);
+				IgnoreDissapearing = false;
+			};
+
+			btnOpenPeriodicTable.GestureRecognizers.Add (PeriodicTableSettings);
         }
 
 		protected override void OnDisappearing () {

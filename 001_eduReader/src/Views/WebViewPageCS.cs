@@ -13,6 +13,7 @@ using eduReader;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Slider = Xamarin.Forms.Slider;
 using Entry = Xamarin.Forms.Entry;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using eduReader.Views.ReaderPartials;
 
 namespace eduReader.Views

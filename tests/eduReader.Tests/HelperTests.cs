@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using eduReader.Helpers;
+using eduReader.Models;
+using Xunit;
+
+namespace eduReader.Tests
+{
+    public class HelperTests
+    {
+        static AssessmentSplit Split(int id, string product, int page, int unit) =>
+            new AssessmentSplit { AssessmentId = id, ContentId = product + "-01", ProductName = product, AssessmentName = "Test " + id, PageNumber = page, UnitNumber = unit };
+
+        [Fact]
+        public void GroupAssessmentsGroupsByProductWithARowPerPageAndItsUnits()
+        {
+            var groups = AssessmentHelper.GroupAssessments(new List<AssessmentSplit>
+            {
+                Split(2, "Physics", 9, 3), Split(1, "Maths", 4, 2), Split(1, "Maths", 4, 1), Split(1, "Maths", 7, 5), Split(1, "Maths", 4, 1),
+            });
+
+            Assert.Equal(new[] { "Maths", "Physics" }, groups.Select(g => g.Key));
+            var maths = groups[0];
+            Assert.Equal(new[] { 4, 7 }, maths.Select(r => r.PageNumber));
+            Assert.Equal("1,2", maths[0].UnitNumbers);
+            Assert.Equal("Units 1,2", maths[0].UnitsDisplay);
+            Assert.Equal("Page 7", maths[1].PageNumberDisplay);
+        }
+
+        [Fact]
+        public async Task ExtractZipFileMakesItsFoldersAndSkipsAnEntryThatClimbsOut()
+        {
+            await StorageHelper.CreateFolder("MediaItems");
+            var zipPath = Path.Combine(AppData.Folder, "MediaItems", "anim.zip");
+            using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+            {
+                foreach (var name in new[] { "index.html", "js/lib/app.js", "../escape.txt" })
+                    using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                        writer.Write("content of " + name);
+            }
+
+            var folder = await ZipFileHelper.ExtractZipFile("anim.zip");
+
+            Assert.Equal(Path.Combine(AppData.Folder, "MediaItems", "anim"), folder);
+            Assert.Equal("content of js/lib/app.js", File.ReadAllText(Path.Combine(folder, "js", "lib", "app.js")));
+            Assert.True(File.Exists(Path.Combine(folder, "index.html")));
+            Assert.False(File.Exists(Path.Combine(AppData.Folder, "MediaItems", "escape.txt")));
+        }
+
+        [Fact]
+        public void CryptoHelperDecryptsWhatItEncrypted()
+        {
+            var encrypted = CryptoHelper.EncryptPassword("s3cret pässword");
+
+            Assert.NotEqual("s3cret pässword", encrypted);
+            Assert.Equal("s3cret pässword", CryptoHelper.DecryptPassword(encrypted));
+        }
+    }
+}
