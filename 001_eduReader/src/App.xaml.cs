@@ -27,7 +27,7 @@ namespace eduReader
 			}
 			else
 			{
-				MainPage = new IntroductionPage();
+				MainPage = new IntroductionPage(true);
 			}
 			FlowListView.Init();
         }

@@ -36,7 +36,7 @@ namespace eduReader.Tests
         public async Task ExtractZipFileMakesItsFoldersAndSkipsAnEntryThatClimbsOut()
         {
             await StorageHelper.CreateFolder("MediaItems");
-            var zipPath = Path.Combine(AppData.Folder, "MediaItems", "anim.zip");
+            var zipPath = Path.Combine(TestDevice.DataFolder, "MediaItems", "anim.zip");
             using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
             {
                 foreach (var name in new[] { "index.html", "js/lib/app.js", "../escape.txt" })
@@ -46,10 +46,10 @@ namespace eduReader.Tests
 
             var folder = await ZipFileHelper.ExtractZipFile("anim.zip");
 
-            Assert.Equal(Path.Combine(AppData.Folder, "MediaItems", "anim"), folder);
+            Assert.Equal(Path.Combine(TestDevice.DataFolder, "MediaItems", "anim"), folder);
             Assert.Equal("content of js/lib/app.js", File.ReadAllText(Path.Combine(folder, "js", "lib", "app.js")));
             Assert.True(File.Exists(Path.Combine(folder, "index.html")));
-            Assert.False(File.Exists(Path.Combine(AppData.Folder, "MediaItems", "escape.txt")));
+            Assert.False(File.Exists(Path.Combine(TestDevice.DataFolder, "MediaItems", "escape.txt")));
         }
 
         [Fact]
@@ -59,6 +59,34 @@ namespace eduReader.Tests
 
             Assert.NotEqual("s3cret pässword", encrypted);
             Assert.Equal("s3cret pässword", CryptoHelper.DecryptPassword(encrypted));
+        }
+    }
+}
+
+namespace eduReader.Tests
+{
+    // DownloadHelper fetches from the publisher server stand-in (stubs/setup-server.sh).
+    public class DownloadHelperTests
+    {
+        class Progress : IProgress<double>
+        {
+            public readonly TaskCompletionSource<double> Done = new TaskCompletionSource<double>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public void Report(double value) { if (value >= 100) Done.TrySetResult(value); }
+        }
+
+        [Fact]
+        public async Task DownloadPdfWritesTheBookToTheBooksFolderAndReportsOneHundred()
+        {
+            foreach (var name in new[] { "Books", "Tmp" })
+                await StorageHelper.CreateFolder(name);
+            var progress = new Progress();
+
+            DownloadHelper.DownloadPDF("HIS10", "his10-learner", 102, progress, CancellationToken.None);
+
+            Assert.Equal(100, await progress.Done.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+            for (var i = 0; i < 50 && !await StorageHelper.CheckBookExists("HIS10"); i++)
+                await Task.Delay(100);
+            Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(TestDevice.DataFolder, "Books", "HIS10.pdf")));
         }
     }
 }
