@@ -5,6 +5,7 @@ using Android.Media;
 using Android.Media.Session;
 using eduReader.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(eduReader.Droid.AudioService))]
 namespace eduReader.Droid
 {
 	public class AudioService : IAudio

@@ -4,6 +4,7 @@ using eduReader.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomWebView), typeof(eduReader.Droid.CustomWebViewRenderer))]
 namespace eduReader.Droid
 {
     public class CustomWebViewRenderer : WebViewRenderer

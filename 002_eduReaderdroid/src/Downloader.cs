@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using eduReader.Helpers;
 using Newtonsoft.Json;
 using static eduReader.droid.HelperClass;
-using eduReader.Messages.Messages;
+using static eduReader.Messages.Messages;
 
 namespace eduReader.droid
 {

@@ -3,7 +3,6 @@ using System;
 using Android.App;
 using Android.OS;
 using Android.Widget;
-using eduReader.Webkit;
 using Android.Support.V4.App;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -14,7 +13,6 @@ using System.Threading.Tasks;
 using System.IO;
 using Android.Util;
 using Android.Content;
-using eduReader.Utilities;
 using Android.Provider;
 using Java.Security;
 

@@ -7,6 +7,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
+[assembly: Xamarin.Forms.Dependency(typeof(eduReader.Droid.NativePages))]
 namespace eduReader.Droid
 {
     public class NativePages : INativePages

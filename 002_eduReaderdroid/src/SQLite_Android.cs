@@ -4,6 +4,7 @@ using eduReader.Helpers;
 using SQLite;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(eduReader.Droid.SQLite_Android))]
 namespace eduReader.Droid
 {
 	public class SQLite_Android : ISQLite
