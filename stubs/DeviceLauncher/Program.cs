@@ -37,6 +37,8 @@ namespace DeviceLauncher
         static readonly HashSet<Page> appeared = new HashSet<Page>();
         static readonly Dictionary<Xamarin.Forms.WebView, WebViewRenderer> renderers = new Dictionary<Xamarin.Forms.WebView, WebViewRenderer>();
         static readonly HashSet<Xamarin.Forms.WebView> seen = new HashSet<Xamarin.Forms.WebView>();
+        // A row's context actions, shown by hold; any command but answer closes them.
+        const string ContextMenu = "actions: ";
 
         static void Main(string[] args)
         {
@@ -78,6 +80,9 @@ namespace DeviceLauncher
                 return;
             Phone.Show("> " + line);
             var rest = line.Substring(parts[0].Length).Trim();
+            if (parts[0] != "answer")
+                lock (Phone.Dialogs)
+                    Phone.Dialogs.RemoveAll(d => d.Text.StartsWith(ContextMenu));
             var item = parts.Length > 1 && int.TryParse(parts[1], out var n) && n >= 1 && n <= items.Count ? items[n - 1] : null;
             var arg = parts.Length > 2 ? parts[2] : "";
             Action action;
@@ -96,7 +101,12 @@ namespace DeviceLauncher
                 case "show": Print(Frame()); return;
                 case "quit": Environment.Exit(0); return;
                 case "wait":
-                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
+                    var end = DateTime.Now.AddSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    while (DateTime.Now < end)
+                    {
+                        Frame();
+                        Thread.Sleep(100);
+                    }
                     Print(Settle());
                     return;
                 case "waitfor":
@@ -214,7 +224,8 @@ namespace DeviceLauncher
             var live = Shown(true).ToList();
             foreach (var page in live)
                 page.IsPlatformEnabled = true;
-            foreach (var page in appeared.Except(live).ToList())
+            // A native activity in front leaves the pages behind it as they were.
+            foreach (var page in live.Count == 0 ? new List<Page>() : appeared.Except(live).ToList())
             {
                 appeared.Remove(page);
                 page.SendDisappearing();
@@ -252,8 +263,8 @@ namespace DeviceLauncher
             screen.AppendLine($"[{items.Count}] {text}");
         }
 
-        // Every visible element; inside a list row, the texts belong to the row and only what can be
-        // operated gets its own number.
+        // Every visible element; inside a list row or a tappable layout, the texts belong to the row and
+        // only what can be operated gets its own number.
         static void Walk(Element element, bool inRow)
         {
             if (element is VisualElement visual && !visual.IsVisible)
@@ -326,9 +337,9 @@ namespace DeviceLauncher
                     return;
             }
             if (tap != null)
-                Add("tap: " + Texts(element), new Item { Tap = tap });
+                Add("tap: " + (Texts(element) is var text && text != "" ? text : "image " + ImageOf(element)), new Item { Tap = tap });
             foreach (var child in ((IElementController)element).LogicalChildren)
-                Walk(child, inRow);
+                Walk(child, inRow || tap != null);
         }
 
         static Action Tapper(View view)
@@ -342,11 +353,15 @@ namespace DeviceLauncher
             : element is Label label ? label.Text ?? label.FormattedText?.ToString()
             : string.Join(" | ", ((IElementController)element).LogicalChildren.Select(Texts).Where(t => !string.IsNullOrEmpty(t)));
 
+        static string ImageOf(Element element) =>
+            element is Image image ? (image.Source as FileImageSource)?.File ?? (image.Source as UriImageSource)?.Uri?.ToString()
+            : ((IElementController)element).LogicalChildren.Select(ImageOf).FirstOrDefault(i => i != null);
+
         static void Rows(ListView list)
         {
             var controller = (IListViewController)list;
             if (list.IsPullToRefreshEnabled)
-                Add("list" + (list.IsRefreshing ? " (refreshing)" : ""), new Item { Refresh = list.BeginRefresh });
+                Add("list" + (list.IsRefreshing ? " (refreshing)" : " (pull to refresh)"), new Item { Refresh = list.BeginRefresh });
             if (controller.HeaderElement != null)
                 Walk(controller.HeaderElement, false);
             var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -391,7 +406,7 @@ namespace DeviceLauncher
             if (cell is EntryCell entry)
                 item.Type = t => { entry.Text = t; entry.SendCompleted(); };
             if (cell.ContextActions.Count > 0)
-                item.Hold = () => Phone.Ask("actions: " + CellText(cell), cell.ContextActions.Select(a => a.Text).ToArray(),
+                item.Hold = () => Phone.Ask(ContextMenu + CellText(cell), cell.ContextActions.Select(a => a.Text).ToArray(),
                     answer => ((IMenuItemController)cell.ContextActions.First(a => a.Text == answer)).Activate());
             Add("row: " + CellText(cell), item);
             if (cell is ViewCell viewCell && viewCell.View != null)

@@ -72,6 +72,7 @@ namespace Android.Media
     }
 }
 
+// Namespaces the head imports without calling into them.
 namespace Android.Media.Session
 {
     public class MediaSession { }

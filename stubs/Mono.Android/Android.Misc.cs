@@ -25,6 +25,7 @@ namespace Android.Runtime
     }
 }
 
+// Namespaces the head imports without calling into them.
 namespace Android.Icu.Text
 {
     public class SimpleDateFormat { }

@@ -82,6 +82,21 @@ namespace Xamarin.Forms
             }
         }
 
+        // The app's isolated storage (Forms keeps its image cache there), inside the app's files folder.
+        class PhoneStorage : IIsolatedStorageFile
+        {
+            static string FullPath(string path) =>
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".isolated-storage", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(FullPath(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(FullPath(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(FullPath(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(FullPath(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(new FileStream(FullPath(path), mode, access, share));
+        }
+
         class PhoneServices : IPlatformServices
         {
             static readonly HttpClient http = new HttpClient();
@@ -97,7 +112,7 @@ namespace Xamarin.Forms
             public string GetHash(string input) => GetMD5Hash(input);
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new PhoneStorage();
             public void OpenUriAction(Uri uri) => Phone.Show("[uri] " + uri);
             public void QuitApplication() => global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 40));

@@ -1,6 +1,6 @@
 // Test-only: what the phone gives the Forms library (no stand-in provides it in-process yet):
 // Device.PlatformServices with the calling thread as main thread, the SQLite connection in the
-// data folder, a toast service that records what it shows, and a running Application.
+// data folder (the head's SQLite_Android), a toast service that records what it shows, and a running Application.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +41,7 @@ namespace eduReader.Tests
                 if (Application.Current != null)
                     return;
                 Device.PlatformServices = new PlatformServices();
-                DependencyService.Register<ISQLite, TestSQLite>();
+                DependencyService.Register<ISQLite, eduReader.Droid.SQLite_Android>();
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 DependencyService.RegisterSingleton<IToastNotificator>(new ToastRecorder());
                 Application.Current = new Application();
@@ -53,11 +53,6 @@ namespace eduReader.Tests
             for (int i = 0; i < 200 && !condition(); i++)
                 await Task.Delay(25);
             Assert.True(condition(), "timed out");
-        }
-
-        class TestSQLite : ISQLite
-        {
-            public SQLiteConnection GetConnection() => new SQLiteConnection(Path.Combine(DataFolder, "test.db3"), true);
         }
 
         class SystemResources : ISystemResourcesProvider

@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace eduReader.Tests
+{
+    // Runs the app on the device launcher as a child process with its own data folder, feeds it a script
+    // of commands (stdin closes after the last, which ends the run) and returns all it printed: each
+    // screen after each command, and the phone's lines (toasts, alerts, opened addresses, ...).
+    static class Launcher
+    {
+        public static string NewDataFolder() => Directory.CreateTempSubdirectory("eduReader-device-").FullName;
+
+        public static string Run(string dataFolder, params string[] commands) => Run(dataFolder, false, commands);
+
+        public static string Run(string dataFolder, bool networkOff, params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "DeviceLauncher.dll"), "--data", dataFolder })
+                start.ArgumentList.Add(arg);
+            if (networkOff)
+            {
+                start.ArgumentList.Add("--network");
+                start.ArgumentList.Add("off");
+            }
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                var errors = process.StandardError.ReadToEndAsync();
+                foreach (var command in commands)
+                    process.StandardInput.WriteLine(command);
+                process.StandardInput.Close();
+                if (!process.WaitForExit(TimeSpan.FromMinutes(3)))
+                    process.Kill(true);
+                return output.Result + errors.Result;
+            }
+        }
+    }
+}
