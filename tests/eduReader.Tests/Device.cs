@@ -11,6 +11,15 @@ namespace eduReader.Tests
     {
         public static string NewDataFolder() => Directory.CreateTempSubdirectory("eduReader-device-").FullName;
 
+        // A fresh data folder in which the user has finished the introduction, logged in online and skipped the setup:
+        // a run in it starts at the Login page with the user filled in, and "tap 3" (Log In) opens the main page.
+        public static string SignedIn(string user = "anna@school.example", string password = "Reading#1")
+        {
+            var folder = NewDataFolder();
+            Run(folder, "tap 3", "tap 3", "tap 3", "tap 3", "tap 3", "tap 4", "type 1 " + user, "type 2 " + password, "waitfor Skip Setup", "tap 3", "waitfor Home");
+            return folder;
+        }
+
         public static string Run(string dataFolder, params string[] commands) => Run(dataFolder, false, commands);
 
         public static string Run(string dataFolder, bool networkOff, params string[] commands)
