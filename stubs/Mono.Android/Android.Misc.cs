@@ -88,5 +88,19 @@ namespace Android.Gms.Security
 
 namespace Xamarin.Android.Net
 {
-    public class AndroidClientHandler : System.Net.Http.HttpClientHandler { }
+    // An untrusted server certificate fails as on Android: a WebException over Java's handshake error.
+    public class AndroidClientHandler : System.Net.Http.HttpClientHandler
+    {
+        protected override async System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+        {
+            try
+            {
+                return await base.SendAsync(request, cancellationToken);
+            }
+            catch (System.Net.Http.HttpRequestException ex) when (ex.InnerException is System.Security.Authentication.AuthenticationException)
+            {
+                throw new System.Net.WebException(ex.Message, new Java.IO.IOException("javax.net.ssl.SSLHandshakeException: java.security.cert.CertPathValidatorException: Trust anchor for certification path not found."));
+            }
+        }
+    }
 }

@@ -20,6 +20,11 @@ namespace Java.Interop
 
 namespace Java.IO
 {
+    public class IOException : Exception
+    {
+        public IOException(string message) : base(message) { }
+    }
+
     public class InputStream : Java.Lang.Object
     {
         protected Stream Stream;
