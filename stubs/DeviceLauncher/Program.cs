@@ -231,7 +231,20 @@ namespace DeviceLauncher
                 page.SendDisappearing();
             }
             foreach (var page in live.Where(appeared.Add).ToList())
+            {
                 page.SendAppearing();
+                // The phone sizes a page to its screen, and a picker's renderer opens its choices when it is focused.
+                page.Layout(new Rectangle(0, 0, 360, 640));
+                HookPickers(page);
+                // The phone hides the page below while a push runs, so the page sees it disappear before the push returns.
+                if (page is NavigationPage navigation && stacks.Add(navigation))
+                    navigation.Pushed += (sender, e) =>
+                    {
+                        var below = navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault();
+                        if (below != null && appeared.Remove(below))
+                            below.SendDisappearing();
+                    };
+            }
             var shown = Shown(false).ToList();
             if (shown.Count > 0)
             {
@@ -255,6 +268,22 @@ namespace DeviceLauncher
                 foreach (var dialog in Phone.Dialogs)
                     screen.AppendLine($"dialog: {dialog.Text} [{string.Join("|", dialog.Buttons)}]");
             return screen.ToString();
+        }
+
+        static readonly HashSet<Picker> pickers = new HashSet<Picker>();
+        static readonly HashSet<NavigationPage> stacks = new HashSet<NavigationPage>();
+
+        static void HookPickers(Element element)
+        {
+            if (element is Picker picker && pickers.Add(picker))
+                picker.FocusChangeRequested += (sender, e) =>
+                {
+                    e.Result = e.Focus;
+                    if (e.Focus)
+                        Phone.Ask(picker.Title ?? "", picker.Items.ToArray(), answer => picker.SelectedIndex = picker.Items.IndexOf(answer));
+                };
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                HookPickers(child);
         }
 
         static void Add(string text, Item item = null)

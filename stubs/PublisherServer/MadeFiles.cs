@@ -159,10 +159,10 @@ public static class MadeFiles
         0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, 0x44, 0x01, 0, 0x3B
     }).ToArray();
 
-    /// <summary>Half a second of a 440 Hz tone, 8 kHz 8-bit mono PCM.</summary>
+    /// <summary>One and a half seconds of a 440 Hz tone, 8 kHz 8-bit mono PCM.</summary>
     static byte[] Wav()
     {
-        var samples = Enumerable.Range(0, 4000).Select(i => (byte)(128 + 60 * Math.Sin(2 * Math.PI * 440 * i / 8000))).ToArray();
+        var samples = Enumerable.Range(0, 12000).Select(i => (byte)(128 + 60 * Math.Sin(2 * Math.PI * 440 * i / 8000))).ToArray();
         using var wav = new MemoryStream();
         using var writer = new BinaryWriter(wav);
         writer.Write(Encoding.ASCII.GetBytes("RIFF"));

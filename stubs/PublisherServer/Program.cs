@@ -156,8 +156,22 @@ api.MapGet("/dictionary", (string term, bool matchCase) => seed.Dictionary.Where
         d.ID, FK_DictionaryID = 1, d.Word, d.Description, d.Language, FlagCount = 0, SALanguages = d.Language, d.TypeOfWord
     }));
 
-// Files of the web host and the media host, made at start.
-app.MapGet("/{**path}", (HttpContext http) =>
-    files.TryGetValue(http.Request.Path.Value, out var file) ? Results.File(file.Data, file.ContentType) : Results.NotFound());
+// Files of the web host and the media host, made at start. Sent 4 KB a second, as over a slow mobile network, so
+// a file larger than 4 KB takes a while and its download shows progress; smaller files go at once.
+app.MapGet("/{**path}", async (HttpContext http) =>
+{
+    if (!files.TryGetValue(http.Request.Path.Value, out var file))
+        return Results.NotFound();
+    http.Response.ContentType = file.ContentType;
+    http.Response.ContentLength = file.Data.Length;
+    for (var sent = 0; sent < file.Data.Length; sent += 4096)
+    {
+        if (sent > 0)
+            await Task.Delay(1000, http.RequestAborted);
+        await http.Response.Body.WriteAsync(file.Data.AsMemory(sent, Math.Min(4096, file.Data.Length - sent)), http.RequestAborted);
+        await http.Response.Body.FlushAsync(http.RequestAborted);
+    }
+    return Results.Empty;
+});
 
 app.Run();

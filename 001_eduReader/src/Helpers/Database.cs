@@ -950,7 +950,7 @@ namespace eduReader.Helpers
                         if (SavedItems.Any(x => x.AssessmentId == itemToSave.AssessmentId))
                         {
                             AssessmentSplit insertedItem = null;
-                            var matching = SavedItems.Where(x => x.AssessmentId == itemToSave.AssessmentId).ToList();
+                            var matching = SavedItems.Where(x => x.AssessmentId == itemToSave.AssessmentId && x.PageNumber == itemToSave.PageNumber && x.UnitNumber == itemToSave.UnitNumber).ToList();
                             if (matching.Count <= 0)
                             {
                                 ItemsToInsert.Add(itemToSave);

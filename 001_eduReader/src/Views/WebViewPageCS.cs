@@ -175,6 +175,7 @@ namespace eduReader.Views
 
             var NewStack = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
             NewStack.Children.Add(MainGrid);
+            NewStack.Children.Add(slide);
             NewStack.Children.Add(PageBarGrid);
 
             Content = NewStack;
