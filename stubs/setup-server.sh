@@ -28,7 +28,7 @@ MARK="# eduReader publisher stand-in"
 cat "$STATE/hosts" > /etc/hosts
 
 # A local CA, trusted by the machine, and a certificate for the host names (made again when the names change).
-command -v openssl >/dev/null && command -v update-ca-certificates >/dev/null || apt-get install -y openssl ca-certificates
+command -v openssl >/dev/null && command -v update-ca-certificates >/dev/null || { apt-get update && apt-get install -y openssl ca-certificates; }
 if [ ! -f "$STATE/ca.crt" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=eduReader publisher stand-in CA" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" \
