@@ -10,8 +10,8 @@ using System.Threading.Tasks;
 
 namespace PCLStorage
 {
-    public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
-    public enum NameCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists }
+    public enum CreationCollisionOption { ReplaceExisting, OpenIfExists }
+    public enum NameCollisionOption { ReplaceExisting }
     public enum ExistenceCheckResult { NotFound, FileExists, FolderExists }
     public enum FileAccess { Read, ReadAndWrite }
 
@@ -39,8 +39,8 @@ namespace PCLStorage
         string Path { get; }
         Task<Stream> OpenAsync(FileAccess fileAccess);
         Task DeleteAsync();
-        Task RenameAsync(string newName, NameCollisionOption collisionOption = NameCollisionOption.FailIfExists);
-        Task MoveAsync(string newPath, NameCollisionOption collisionOption = NameCollisionOption.ReplaceExisting);
+        Task RenameAsync(string newName, NameCollisionOption collisionOption);
+        Task MoveAsync(string newPath, NameCollisionOption collisionOption);
     }
 
     public static class FileSystem
@@ -75,15 +75,7 @@ namespace PCLStorage
 
         public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
         {
-            Directory.CreateDirectory(Path);
             var path = System.IO.Path.Combine(Path, desiredName);
-            if (File.Exists(path))
-            {
-                if (option == CreationCollisionOption.FailIfExists)
-                    throw new IOException("File already exists: " + path);
-                if (option == CreationCollisionOption.GenerateUniqueName)
-                    path = UniqueName(path);
-            }
             if (!File.Exists(path) || option == CreationCollisionOption.ReplaceExisting)
                 File.WriteAllBytes(path, new byte[0]);
             return Task.FromResult<IFile>(new FileSystemFile(path));
@@ -106,15 +98,6 @@ namespace PCLStorage
         public Task<IFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option)
         {
             var path = System.IO.Path.Combine(Path, desiredName);
-            if (Directory.Exists(path))
-            {
-                if (option == CreationCollisionOption.FailIfExists)
-                    throw new IOException("Folder already exists: " + path);
-                if (option == CreationCollisionOption.GenerateUniqueName)
-                    path = UniqueName(path);
-                else if (option == CreationCollisionOption.ReplaceExisting)
-                    Directory.Delete(path, true);
-            }
             Directory.CreateDirectory(path);
             return Task.FromResult<IFolder>(new FileSystemFolder(path));
         }
@@ -139,19 +122,6 @@ namespace PCLStorage
             var result = File.Exists(path) ? ExistenceCheckResult.FileExists
                 : Directory.Exists(path) ? ExistenceCheckResult.FolderExists : ExistenceCheckResult.NotFound;
             return Task.FromResult(result);
-        }
-
-        internal static string UniqueName(string path)
-        {
-            var dir = System.IO.Path.GetDirectoryName(path);
-            var stem = System.IO.Path.GetFileNameWithoutExtension(path);
-            var ext = System.IO.Path.GetExtension(path);
-            for (var i = 2; ; i++)
-            {
-                var candidate = System.IO.Path.Combine(dir, $"{stem} ({i}){ext}");
-                if (!File.Exists(candidate) && !Directory.Exists(candidate))
-                    return candidate;
-            }
         }
     }
 
@@ -181,22 +151,14 @@ namespace PCLStorage
             return Task.FromResult(true);
         }
 
-        public Task RenameAsync(string newName, NameCollisionOption collisionOption = NameCollisionOption.FailIfExists)
+        public Task RenameAsync(string newName, NameCollisionOption collisionOption)
         {
             return MoveAsync(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), newName), collisionOption);
         }
 
-        public Task MoveAsync(string newPath, NameCollisionOption collisionOption = NameCollisionOption.ReplaceExisting)
+        public Task MoveAsync(string newPath, NameCollisionOption collisionOption)
         {
-            if (File.Exists(newPath))
-            {
-                if (collisionOption == NameCollisionOption.FailIfExists)
-                    throw new IOException("File already exists: " + newPath);
-                if (collisionOption == NameCollisionOption.GenerateUniqueName)
-                    newPath = FileSystemFolder.UniqueName(newPath);
-                else
-                    File.Delete(newPath);
-            }
+            File.Delete(newPath);
             File.Move(Path, newPath);
             Path = newPath;
             return Task.FromResult(true);
