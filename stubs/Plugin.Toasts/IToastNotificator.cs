@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace Plugin.Toasts
 {
-    public enum ToastNotificationType { Info, Success, Warning, Error, Custom }
+    public enum ToastNotificationType { Info, Success, Warning, Error }
 
     public interface IToastNotificator
     {
