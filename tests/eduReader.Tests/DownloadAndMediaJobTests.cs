@@ -119,11 +119,11 @@ namespace eduReader.Tests
         public void AssessmentsAreGroupedByBookOpenWithUnitsAndIdAndOfflineNeedADownload()
         {
             var data = Launcher.SignedIn();
-            var online = Steps(data, false, "menu", "tap 7", "waitfor group", "tap 4");
+            var online = Steps(data, false, "menu", "tap 7", "waitfor group", "tap 4", "waitfor Cells Test");
             var offline = Steps(data, true, "menu", "tap 6", "waitfor group", "tap 2", "tap 5");
 
             Assert.Contains("[1] group: History Grade 10\n[2] row: Page 3 - Units 1\n[3] group: Life Sciences Grade 10\n[4] row: Page 2 - Units 1\n[5] row: Page 4 - Units 2", online[3]);
-            Assert.Contains("=== Assessment - Cells Test ===\n[1] web: file://" + data + "/Assessments/301/index.html?units=1&id=301", online[4]);
+            Assert.Contains("=== Assessment - Cells Test ===\n[1] web: file://" + data + "/Assessments/301/index.html?units=1&id=301", online[5]);
             Assert.True(File.Exists(Path.Combine(data, "Assessments", "301", "index.html")));
             Assert.Contains("[toast] Warning Warning: The Assessment Is Not Downloaded, And You Are Currently Offline.", offline[4]);
             Assert.Contains("[web] file://" + data + "/Assessments/301/index.html?units=2&id=301", offline[5]);
