@@ -84,8 +84,7 @@ namespace eduReader.Tests
             DownloadHelper.DownloadPDF("HIS10", "his10-learner", 102, progress, CancellationToken.None);
 
             Assert.Equal(100, await progress.Done.Task.WaitAsync(TimeSpan.FromSeconds(30)));
-            for (var i = 0; i < 50 && !await StorageHelper.CheckBookExists("HIS10"); i++)
-                await Task.Delay(100);
+            Assert.True(await StorageHelper.CheckBookExists("HIS10"));
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(TestDevice.DataFolder, "Books", "HIS10.pdf")));
         }
     }

@@ -100,6 +100,8 @@ namespace eduReader.Helpers
                             {
                                 FileIsWritten = true;
                                 await Item.MoveAsync(FinalDestination, NameCollisionOption.ReplaceExisting);
+                                if(progress!= null)
+                                    progress.Report(100);
 
                                 await Task.Yield();
                                 break;
@@ -129,7 +131,7 @@ namespace eduReader.Helpers
 
                         var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
 
-                        if(progress!= null)
+                        if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);
                     }
 
@@ -198,6 +200,8 @@ namespace eduReader.Helpers
                             WritableItem.Dispose();
 
                             await Item.MoveAsync(FinalDestination, NameCollisionOption.ReplaceExisting);
+                            if(progress!= null)
+                                progress.Report(100);
 
                             await Task.Yield();
                             break;
@@ -232,7 +236,7 @@ namespace eduReader.Helpers
 
                         var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
 
-                        if(progress!= null)
+                        if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);
 
                         
@@ -292,6 +296,8 @@ namespace eduReader.Helpers
                             {
                                 FileIsWritten = true;
                                 await Item.MoveAsync(FinalDestination, NameCollisionOption.ReplaceExisting);
+                                if(progress!= null)
+                                    progress.Report(100);
 
                                 await Task.Yield();
                                 break;
@@ -321,7 +327,7 @@ namespace eduReader.Helpers
 
                         var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
 
-                        if(progress!= null)
+                        if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);
                     }
 
