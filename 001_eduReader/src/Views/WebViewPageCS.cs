@@ -403,7 +403,7 @@ namespace eduReader.Views
                     scrobbingLabel.Text = "Pre";
                 }
 
-                await Task.Delay(300);
+                await Task.Delay(320);
 
                 if (DateTime.Now > LastDragUpdate)
                 {
