@@ -158,12 +158,12 @@ namespace DeviceLauncher
                 return string.Join("\n", Phone.Lines.Skip(from));
         }
 
-        // Frames until the screen has stayed the same for 300 ms (5 s at most).
+        // Frames until the screen has stayed the same for half a second (5 s at most).
         static string Settle()
         {
             var text = Frame();
             var stable = 0;
-            for (var i = 0; i < 50 && stable < 3; i++)
+            for (var i = 0; i < 50 && stable < 5; i++)
             {
                 Thread.Sleep(100);
                 var next = Frame();
