@@ -22,9 +22,12 @@ namespace eduReader.Tests
 
         public static string Run(string dataFolder, params string[] commands) => Run(dataFolder, false, commands);
 
-        public static string Run(string dataFolder, bool networkOff, params string[] commands)
+        public static string Run(string dataFolder, bool networkOff, params string[] commands) => Run(new ProcessStartInfo("dotnet"), dataFolder, networkOff, commands);
+
+        // start: the phone's process as the test sets it up (its environment, say).
+        public static string Run(ProcessStartInfo start, string dataFolder, bool networkOff, params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.RedirectStandardInput = start.RedirectStandardOutput = start.RedirectStandardError = true;
             foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "DeviceLauncher.dll"), "--data", dataFolder })
                 start.ArgumentList.Add(arg);
             if (networkOff)

@@ -92,12 +92,19 @@ namespace eduReader.Tests
         }
 
         [Fact]
-        public void StartUpTlsCheckSucceedsSoNoCertificateDialogAppears()
+        public void StartUpTlsCheckAsksForTheCertificatesOnlyOnAPhoneThatDoesNotTrustTheServer()
         {
+            const string Welcome = "===  ===\n[1] label: Welcome to eduReader Mobile\n[2] label: Swipe left or tap on `next` to continue.\n[3] tap: Next\n";
             var output = Launcher.Run(Launcher.NewDataFolder(), "wait 2");
+            // An empty trust store.
+            var untrusted = new ProcessStartInfo("dotnet") { Environment = { ["SSL_CERT_FILE"] = "/dev/null", ["SSL_CERT_DIR"] = Directory.CreateTempSubdirectory().FullName } };
+            var asked = Launcher.Run(untrusted, Launcher.NewDataFolder(), false, "waitfor Certificate Missing", "answer OK", "wait 2");
 
             Assert.DoesNotContain("Certificate Missing", output);
-            Assert.EndsWith("> wait 2\n===  ===\n[1] label: Welcome to eduReader Mobile\n[2] label: Swipe left or tap on `next` to continue.\n[3] tap: Next\n\n", output);
+            Assert.EndsWith("> wait 2\n" + Welcome + "\n", output);
+            Assert.Contains("[dialog] Certificate Missing: A required digital certificate is not installed.", asked);
+            Assert.Contains("> answer OK\n[intent] android.credentials.INSTALL\n" + Welcome, asked);
+            Assert.EndsWith("> wait 2\n" + Welcome + "\n", asked);
         }
     }
 
