@@ -32,11 +32,10 @@ namespace eduReader.Tests
 
     public class ReadingJobTests : IClassFixture<SetUpDevice>
     {
-        // A viewer's page report: page 2 of the book, PDF page 4, offset 2, 8 PDF pages.
-        const string Page2 = "file:///android_asset/pdfjs/index.html#2&4&2&8";
-        const string Page3 = "file:///android_asset/pdfjs/index.html#3&5&2&8";
-        // Log in, open the Library and in it the book.
+        // Log in, open the Library and in it the book; the run starts with no stored page, so the book opens
+        // at its first PDF page (book page -1, no Media or Assessments items) and "type 6 N" is the page entry.
         static readonly string[] OpenBook = { "tap 3", "menu", "tap 2", "tap 3" };
+        const string Page2 = "type 6 2";
 
         readonly SetUpDevice device;
 
@@ -45,6 +44,8 @@ namespace eduReader.Tests
         // What each command showed: [0] the start, [n] after the n-th command.
         string[] Run(bool networkOff, params string[] commands)
         {
+            using (var database = new SQLite.SQLiteConnection(Path.Combine(device.Data, "draridor.db3")))
+                database.Execute("DELETE FROM BookPagePositionCache");
             var output = Launcher.Run(device.Data, networkOff, commands);
             var steps = output.Split("\n> ");
             Assert.True(steps.Length == commands.Length + 1 && !output.Contains("FATAL EXCEPTION"), output);
@@ -96,7 +97,7 @@ namespace eduReader.Tests
         {
             var note = "Offline note " + Guid.NewGuid();
             var offline = Run(true, OpenBook.Take(1).Concat(new[] { "tap 6", "back" }).Concat(OpenBook.Skip(1))
-                .Concat(new[] { "type 3 " + Page2, "tap 1", "type 4 " + note, "tap 5" }).ToArray());
+                .Concat(new[] { Page2, "tap 1", "type 4 " + note, "tap 5" }).ToArray());
             var kept = ServerNotes();
             var online = Run(false, "tap 3", "wait 1");
 
@@ -122,29 +123,34 @@ namespace eduReader.Tests
         }
 
         [Fact]
-        public void Job12_ReaderLoadsTheBookFollowsPageReportsAndSendsPageCommandsToTheViewer()
+        public void Job12_ReaderLoadsTheBookFollowsTheViewersPageReportsAndSendsItPageCommands()
         {
-            var steps = Run(false, OpenBook.Concat(new[] { "type 3 " + Page2, "type 8 5", "slide 6 3", "tap 10", "tap 7", "type 5 " + Page3, "back", "tap 3" }).ToArray());
-            var viewer = "[web] file:///android_asset/pdfjs/index.html?file=" + device.Data + "/Books/BIO10.pdf&obelix=leaf-42&Offset=2&Title=Life Sciences Grade 10&LastPage=";
+            var steps = Run(false, OpenBook.Concat(new[] { "type 6 3", "tap 9", "slide 6 2", "tap 7", "back", "tap 3" }).ToArray());
+            var viewer = "file:///android_asset/pdfjs/index.html?file=" + device.Data + "/Books/BIO10.pdf&obelix=leaf-42&Offset=2&Title=Life Sciences Grade 10&LastPage=";
+            // From the web view, numbered from first, at a book page (PDF page + 2 of 6): the viewer's report, slider, entry, page count.
+            string Bar(int first, int page, int lastPage = 1) => $"[{first}] web: {viewer}{lastPage}#{page}&{page + 2}&2&6\n[{first + 1}] slider: {page} (0..4)\n" +
+                $"[{first + 2}] tap: image chev_left.png\n[{first + 3}] entry: {page} ()\n[{first + 4}] label: /4\n";
 
-            Assert.Contains(viewer, steps[4]);
-            Assert.Contains("[1] toolbar: Add Note\n[2] toolbar: Options\n[3] toolbar: Media\n[4] toolbar: Assessments\n[5] web: " + Page2 +
-                "\n[6] slider: 2 (0..6)\n[7] tap: image chev_left.png\n[8] entry: 2 ()\n[9] label: /6\n", steps[5]);
-            var commands = string.Join("", steps.Skip(6).Take(4));
-            Assert.Contains("[script] jumpingpage('5')", commands);
-            Assert.Contains("[script] jumpingpage('3')", commands);
-            Assert.Contains("[script] onNextPage()", commands);
-            Assert.Contains("[script] onPrevPage()", commands);
-            Assert.Contains("[3] toolbar: Media\n[4] web: " + Page3 + "\n[5] slider: 3 (0..6)", steps[10]);
+            Assert.Contains("[web] " + viewer + "1\n", steps[4]);
+            Assert.Contains("[2] toolbar: Options\n[3] web: " + viewer + "1#-1&1&2&6\n[4] slider: 0 (0..4)\n[5] tap: image chev_left.png\n[6] entry:  ()\n[7] label: /4\n", steps[4]);
+            Assert.Contains("[script] jumpingpage('3')\n", steps[5]);
+            Assert.Contains("[2] toolbar: Options\n[3] toolbar: Media\n" + Bar(4, 3), steps[5]);
+            Assert.Contains("[script] onNextPage()\n", steps[6]);
+            Assert.Contains("[3] toolbar: Media\n[4] toolbar: Assessments\n" + Bar(5, 4), steps[6]);
+            Assert.Contains("[script] jumpingpage('2')\n", steps[7]);
+            Assert.Contains("[4] toolbar: Assessments\n" + Bar(5, 2), steps[7]);
+            Assert.Contains("[script] onPrevPage()\n", steps[8]);
+            Assert.Contains("[2] toolbar: Options\n" + Bar(3, 1), steps[8]);
             // Opened again, the viewer starts at the stored PDF page.
-            Assert.Contains(viewer + "5\n", steps[12]);
+            Assert.Contains("[web] " + viewer + "3\n", steps[10]);
+            Assert.Contains("[2] toolbar: Options\n" + Bar(3, 1, 3), steps[10]);
         }
 
         [Fact]
         public void Job13_AddNoteRejectsAnEmptyNoteAndSavesOnTheServerOnline()
         {
             var note = "Online note " + Guid.NewGuid();
-            var steps = Run(false, OpenBook.Concat(new[] { "type 3 " + Page2, "tap 1", "tap 5", "type 2 Cells", "type 4 " + note, "tap 5" }).ToArray());
+            var steps = Run(false, OpenBook.Concat(new[] { Page2, "tap 1", "tap 5", "type 2 Cells", "type 4 " + note, "tap 5" }).ToArray());
 
             Assert.Contains("=== Add Note ===\n[1] label: Life Sciences Grade 10 - Page 2\n", steps[6]);
             Assert.Contains("[toast] Warning Warning: The note content cannot be empty", steps[7]);
@@ -156,7 +162,7 @@ namespace eduReader.Tests
         [Fact]
         public void Job14_ReaderOptionsOpenTheBooksNotesMediaAssessmentsDictionaryCalculatorAndClose()
         {
-            var steps = Run(false, OpenBook.Concat(new[] { "type 3 " + Page2, "tap 2", "tap 1", "back", "tap 2", "back", "tap 5", "back", "tap 4", "back", "tap 3", "back", "tap 6" }).ToArray());
+            var steps = Run(false, OpenBook.Concat(new[] { Page2, "tap 2", "tap 1", "back", "tap 2", "back", "tap 5", "back", "tap 4", "back", "tap 3", "back", "tap 6" }).ToArray());
 
             Assert.Contains("=== Menu ===", steps[6]);
             Assert.Contains("=== Notes ===\n[1] row: ", steps[7]);

@@ -114,8 +114,8 @@ namespace eduReader.Tests
     {
         // From the main page: Downloads, download Life Sciences Grade 10.
         static readonly string[] DownloadBio10 = { "menu", "tap 3", "tap 4", "waitfor Downloaded" };
-        // The book's viewer reports page 1.
-        const string Viewer = "type 3 file:///android_asset/pdfjs/index.html#1&3&2&10";
+        // The reader's page entry (the book opens at PDF page 1, then at the stored page 1): go to page 1.
+        const string Viewer = "type 6 1";
 
         // The number of the row that shows the text.
         static string Row(string screen, string text)
