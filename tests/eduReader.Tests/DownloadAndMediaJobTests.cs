@@ -40,10 +40,11 @@ namespace eduReader.Tests
         }
 
         [Fact]
-        public void MediaDownloadsCountPerTypeFilterByTheSwitchesAndSkipTheCurrentItem()
+        public void MediaDownloadsCountPerTypeFilterByTheSwitchesSkipTheCurrentItemAndRunAgain()
         {
             var data = Launcher.SignedIn();
-            var s = Steps(data, false, "menu", "tap 3", "waitfor Awaiting", "tap 2", "waitfor Start Downloads", "toggle 6", "tap 9", "tap 12", "waitfor Start Downloads");
+            var s = Steps(data, false, "menu", "tap 3", "waitfor Awaiting", "tap 2", "waitfor Start Downloads", "toggle 6", "tap 9", "tap 12", "waitfor Start Downloads",
+                "toggle 6", "tap 9", "waitfor You Have No Media Downloads");
 
             Assert.Contains("label: You Have 7 Media Items To Download", s[5]);
             Assert.Contains("row: Images (4): on\n[6] row: Animations (1): on\n[7] row: Audio (1): on\n[8] row: Videos (1): on\n[9] button: Start Downloads", s[5]);
@@ -52,7 +53,10 @@ namespace eduReader.Tests
             Assert.Contains("label: Heartbeat\n[5] label: Media Type:\n[6] label: audio", s[7]);
             Assert.Contains("label: 1 Out Of 6 Downloaded.\n[12] button: Skip Current Item", s[7]);
             Assert.Contains("row: Images (0): on\n[6] row: Animations (1): off\n[7] row: Audio (1): on\n[8] row: Videos (0): on", s[9]);
-            Assert.Equal(new[] { "leaf.png", "mitosis.mp4", "old-map.png", "plant-cell.png", "root.png" },
+            // A second run in the same session fetches what the first left.
+            Assert.Contains("[3] label: Currently Downloading:\n[4] label: Heartbeat", s[11]);
+            Assert.Contains("[3] label: You Have No Media Downloads", s[12]);
+            Assert.Equal(new[] { "heartbeat.wav", "leaf.png", "mitosis.mp4", "old-map.png", "osmosis.zip", "plant-cell.png", "root.png" },
                 Directory.GetFiles(Path.Combine(data, "MediaItems")).Select(Path.GetFileName).Order());
         }
 

@@ -96,7 +96,10 @@ namespace eduReader.Tests
         public void Job10_DashboardShowsQuoteNameTasksAndStatusAndSendsANoteAddedOfflineWhenOnline()
         {
             var note = "Offline note " + Guid.NewGuid();
-            var offline = Run(true, OpenBook.Take(1).Concat(new[] { "tap 6", "back" }).Concat(OpenBook.Skip(1))
+            // Tasks: High first, then two Low ones (ids 1, 2, 3); Home's task line is the High one, not the newest Low.
+            var tasks = new[] { "tap 3", "type 4 Study for biology test", "tap 5", "answer High", "tap 6", "tap 3", "type 4 Buy pens", "tap 6",
+                "tap 5", "type 6 Read chapter two", "tap 8" };
+            var offline = Run(true, OpenBook.Take(1).Append("tap 6").Concat(tasks).Append("back").Concat(OpenBook.Skip(1))
                 .Concat(new[] { Page2, "tap 1", "type 4 " + note, "tap 5" }).ToArray());
             var kept = ServerNotes();
             var online = Run(false, "tap 3", "wait 1");
@@ -105,9 +108,9 @@ namespace eduReader.Tests
                 "\\[6\\] tap: No Tasks \\| You Dont Have Any Tasks, Why Not Add Some\n", offline[1]);
             Assert.Contains("=== Tasks ===", offline[2]);
             // Reader > Add Note offline (job 13): kept on the device, not yet on the server.
-            Assert.Contains("[toast] Success Success: Note has been saved on the device and will be synced when you are online", offline[10]);
+            Assert.Contains("[toast] Success Success: Note has been saved on the device and will be synced when you are online", offline[^1]);
             Assert.DoesNotContain(note, kept);
-            Assert.Contains("[5] label: You Are Online", online[1]);
+            Assert.Contains("[5] label: You Are Online\n[6] tap: Study for biology test | You Have 3 Incomplete Tasks\n", online[1]);
             Assert.Contains(note, ServerNotes());
         }
 

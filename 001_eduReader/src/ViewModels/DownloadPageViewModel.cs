@@ -63,8 +63,8 @@ namespace eduReader.ViewModels
         /// </summary>
         private bool HasRetrievedMediaLinkItems;
         /// <summary>
-        /// Position in MediaItemLinkItems of the media item being downloaded; it only increases, on
-        /// a finished item, a skipped gallery item or a Skip answer.
+        /// Position in MediaItemLinkItems of the media item being downloaded; each Start Downloads sets
+        /// it to 0, and it increases on a finished item, a skipped gallery item or a Skip answer.
         /// </summary>
         private int CurrentMediaDownloadIndex;
         /// <summary>
@@ -910,6 +910,7 @@ namespace eduReader.ViewModels
             ShowMediaDownloadProgress = true;
 
             //Start downloading the media items
+            CurrentMediaDownloadIndex = 0;
             DoMediaItemDownload();
         }
 

@@ -77,7 +77,7 @@ namespace eduReader.Views
                 var taskWord = incompleteTasks == 1 ? "Task" : "Tasks";
                 LblTaskMessage.Text = $"You Have {incompleteTasks} Incomplete {taskWord}";
 
-                var lastTodoTask =  Database.GetAllTasks().OrderByDescending(x => x.PriotityLevel & x.Id).First();
+                var lastTodoTask =  Database.GetAllTasks().OrderByDescending(x => x.PriotityLevel).First();
                 LblTaskDetail.Text = lastTodoTask.Detail;
 
             }
