@@ -1,6 +1,7 @@
 // Stand-in for the phone's launcher and screen. Starts the activity marked MainLauncher in eduReader.Droid
 // and shows the top activity as text: a Forms page as its title, toolbar items and visible elements, each
-// with a number; a native activity as its views. Commands, one a line on standard input:
+// with a number (an image that nothing taps as a plain line, its source); a native activity as its views.
+// Commands, one a line on standard input:
 //   tap N | type N TEXT | toggle N | pick N INDEX | slide N VALUE | refresh N | hold N | back | menu
 //   answer BUTTON | wait SECONDS | waitfor TEXT | show | quit
 // Options: --data DIR (the app's data folder: Personal, $HOME) and --network off.
@@ -330,6 +331,9 @@ namespace DeviceLauncher
                     return;
                 case Stepper stepper:
                     Add($"stepper: {stepper.Value:0.##}", new Item { Slide = v => stepper.Value = v });
+                    return;
+                case Image image when !inRow && tap == null:
+                    screen.AppendLine("image: " + ImageOf(image));
                     return;
                 case ProgressBar progress when !inRow:
                     Add($"progress: {progress.Progress:0.##}");

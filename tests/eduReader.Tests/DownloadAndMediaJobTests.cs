@@ -103,11 +103,11 @@ namespace eduReader.Tests
 
             Assert.Contains("[3] row: Heartbeat - A resting heart.\n[4] row: Mitosis - A cell dividing.\n[5] row: Old Map - The coast in 1652.\n[6] row: Osmosis - Water crossing a membrane.\n[7] row: Plant Cell - The parts of a plant cell.\n[8] row: Plant Organs - Leaf and root.", s[3]);
             Assert.Contains("[toast] Warning Warning: The Media Item Has Not Been Downloaded Yet", s[4]);
-            Assert.Contains("=== Image - Plant Cell ===\n[1] label: Plant Cell", s[15]);
+            Assert.Contains("=== Image - Plant Cell ===\nimage: " + data + "/MediaItems/plant-cell.png\n[1] label: Plant Cell", s[15]);
             Assert.Contains("[video] playing " + data + "/MediaItems/mitosis.mp4\n=== VideoActivity ===\n[1] video: " + data + "/MediaItems/mitosis.mp4 (playing)", s[17]);
             Assert.Contains("[web] file://" + data + "/MediaItems/osmosis/index.html\n=== Animation - Osmosis ===", s[19]);
             Assert.True(File.Exists(Path.Combine(data, "MediaItems", "osmosis", "index.html")));
-            Assert.Contains("[1] label: Leaf", s[21]);
+            Assert.Contains("=== Image ===\nimage: " + data + "/MediaItems/leaf.png\n[1] label: Leaf", s[21]);
             Assert.Contains("[audio] playing " + data + "/MediaItems/heartbeat.wav at 0 ms of 1500 ms\n=== Audio - Heartbeat ===", s[23]);
             Assert.Contains("[audio] paused at ", s[24]);
             Assert.Contains("heartbeat.wav at 1 ms of 1500 ms", s[26]);

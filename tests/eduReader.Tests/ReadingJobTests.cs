@@ -104,13 +104,13 @@ namespace eduReader.Tests
             var kept = ServerNotes();
             var online = Run(false, "tap 3", "wait 1");
 
-            Assert.Matches("=== Home ===\n\\[1\\] label: Welcome Back\n\\[2\\] label: Ben\n\\[3\\] label: \".+\"\n\\[4\\] label: - .+\n\\[5\\] label: You Are Offline\n" +
+            Assert.Matches("=== Home ===\n\\[1\\] label: Welcome Back\n\\[2\\] label: Ben\n\\[3\\] label: \".+\"\n\\[4\\] label: - .+\nimage: avatar.png\n\\[5\\] label: You Are Offline\n" +
                 "\\[6\\] tap: No Tasks \\| You Dont Have Any Tasks, Why Not Add Some\n", offline[1]);
             Assert.Contains("=== Tasks ===", offline[2]);
             // Reader > Add Note offline (job 13): kept on the device, not yet on the server.
             Assert.Contains("[toast] Success Success: Note has been saved on the device and will be synced when you are online", offline[^1]);
             Assert.DoesNotContain(note, kept);
-            Assert.Contains("[5] label: You Are Online\n[6] tap: Study for biology test | You Have 3 Incomplete Tasks\n", online[1]);
+            Assert.Contains("image: avatar.png\n[5] label: You Are Online\n[6] tap: Study for biology test | You Have 3 Incomplete Tasks\n", online[1]);
             Assert.Contains(note, ServerNotes());
         }
 

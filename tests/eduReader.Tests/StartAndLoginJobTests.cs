@@ -31,7 +31,7 @@ namespace eduReader.Tests
         {
             var output = Launcher.Run(Launcher.SignedIn(), Then(new[] { "tap 3", "waitfor Home", "menu", "tap 9", "tap 4" }, Introduction));
 
-            Assert.Contains("> tap 4\n===  ===\n[1] label: Welcome to eduReader Mobile", output);
+            Assert.Contains("> tap 4\n===  ===\nimage: intro1.png\n[1] label: Welcome to eduReader Mobile", output);
             Assert.Contains("[3] button: Get Started\n[4] tap: Finish", output);
             Assert.EndsWith("[4] tap: Finish\n\n> tap 4\n=== Options ===\n[1] section: Account\n[2] row: Log Out\n[3] section: Other\n[4] row: Introduction\n"
                 + "[5] row: Connectivity Test\n[6] row: Clear Cached Covers\n[7] row: Licences\n[8] row: Developer\n\n", output);
@@ -48,7 +48,7 @@ namespace eduReader.Tests
             Assert.Contains("> tap 3\n[toast] Warning Warning: Please Enter Your Username And Password\n=== Login ===", first);
             Assert.Contains("> type 2 Reading#2\n[toast] Error Error: Incorrect Username Or Password\n=== Login ===", first);
             Assert.Contains("> type 2 Reading#1\n===  ===\n[1] label: Welcome to eduReader\n[2] button: Start Setup\n[3] label: Skip Setup", first);
-            Assert.StartsWith("=== Login ===\n[1] entry: anna@school.example (Username)\n[2] entry: Reading#1 (Password)\n", later);
+            Assert.StartsWith("=== Login ===\nimage: mainLogoEdit.png\n[1] entry: anna@school.example (Username)\n[2] entry: Reading#1 (Password)\n", later);
             Assert.Contains("> tap 3\n=== Home ===\n[1] label: Welcome Back\n[2] label: Anna\n", later);
             Assert.DoesNotContain("Skip Setup", later);
         }
@@ -94,7 +94,7 @@ namespace eduReader.Tests
         [Fact]
         public void StartUpTlsCheckAsksForTheCertificatesOnlyOnAPhoneThatDoesNotTrustTheServer()
         {
-            const string Welcome = "===  ===\n[1] label: Welcome to eduReader Mobile\n[2] label: Swipe left or tap on `next` to continue.\n[3] tap: Next\n";
+            const string Welcome = "===  ===\nimage: intro1.png\n[1] label: Welcome to eduReader Mobile\n[2] label: Swipe left or tap on `next` to continue.\n[3] tap: Next\n";
             var output = Launcher.Run(Launcher.NewDataFolder(), "wait 2");
             // An empty trust store.
             var untrusted = new ProcessStartInfo("dotnet") { Environment = { ["SSL_CERT_FILE"] = "/dev/null", ["SSL_CERT_DIR"] = Directory.CreateTempSubdirectory().FullName } };

@@ -72,7 +72,7 @@ namespace eduReader.Tests
             var output = Run(Launcher.SignedIn(User, Password), false, "menu", "tap 8", "tap 4", "back");
 
             // The page is an untitled picture of the table.
-            Assert.Equal("\n> tap 4\n===  ===\n", Step(output, "tap 4"));
+            Assert.Equal("\n> tap 4\n===  ===\nimage: p_table.png\n", Step(output, "tap 4"));
             Assert.Contains("=== Tools ===\n[1] tap: Calculator", Step(output, "back"));
         }
 
@@ -92,7 +92,7 @@ namespace eduReader.Tests
             Assert.Contains("=== Connectivity Test ===\n[1] label: Connected To Network\n[2] label: Yes\n", Step(output, "waitfor Data Down Check"));
             Assert.Contains("=== Licences ===\n[1] row: PCL Storage - Microsoft Public License (Ms-PL)\n", Step(output, "tap 7"));
             Assert.Contains("[uri] https://github.com/mozilla/pdf.js", Step(output, "tap 4", 3));
-            Assert.EndsWith("=== Login ===\n[1] entry:  (Username)\n[2] entry:  (Password)\n[3] button: Log In\n[4] button: Register\n[5] label: Can't Log In?\n", Step(output, "answer Ok", 2));
+            Assert.EndsWith("=== Login ===\nimage: mainLogoEdit.png\n[1] entry:  (Username)\n[2] entry:  (Password)\n[3] button: Log In\n[4] button: Register\n[5] label: Can't Log In?\n", Step(output, "answer Ok", 2));
         }
 
         [Fact]
