@@ -3,7 +3,7 @@
 // with a number (an image that nothing taps as a plain line, its source); a native activity as its views.
 // Commands, one a line on standard input:
 //   tap N | type N TEXT | toggle N | pick N INDEX | slide N VALUE | refresh N | hold N | back | menu
-//   answer BUTTON | wait SECONDS | waitfor TEXT | show | quit
+//   swipe left|right | answer BUTTON | wait SECONDS | waitfor TEXT | show | quit
 // Options: --data DIR (the app's data folder: Personal, $HOME) and --network off.
 using System;
 using System.Collections.Concurrent;
@@ -98,6 +98,7 @@ namespace DeviceLauncher
                 case "slide": action = item?.Slide == null ? null : () => item.Slide(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "back": action = () => Phone.Activities.LastOrDefault()?.OnBackPressed(); break;
                 case "menu": action = Menu(); break;
+                case "swipe": action = Swipe(rest); break;
                 case "answer": action = Answer(rest); break;
                 case "show": Print(Frame()); return;
                 case "quit": Environment.Exit(0); return;
@@ -134,6 +135,21 @@ namespace DeviceLauncher
         {
             var flyout = FormsPages().OfType<FlyoutPage>().LastOrDefault();
             return flyout == null ? null : () => flyout.IsPresented = !flyout.IsPresented;
+        }
+
+        // A swipe on the carousel in front: left shows its next page, right its previous; nothing past either end.
+        static Action Swipe(string direction)
+        {
+            var carousel = OnMain(() => Shown(false).OfType<CarouselPage>().LastOrDefault());
+            var step = direction == "left" ? 1 : direction == "right" ? -1 : 0;
+            if (carousel == null || step == 0)
+                return null;
+            return () =>
+            {
+                var index = carousel.Children.IndexOf(carousel.CurrentPage) + step;
+                if (index >= 0 && index < carousel.Children.Count)
+                    carousel.CurrentPage = carousel.Children[index];
+            };
         }
 
         static Action Answer(string button)

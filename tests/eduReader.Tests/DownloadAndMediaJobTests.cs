@@ -98,7 +98,7 @@ namespace eduReader.Tests
             var data = Launcher.SignedIn();
             var s = Steps(data, false, "menu", "tap 6", "waitfor row", "tap 7",
                 "menu", "tap 3", "waitfor Awaiting", "tap 2", "waitfor Start Downloads", "tap 9", "waitfor You Have No Media Downloads", "menu", "tap 6", "waitfor row",
-                "tap 7", "back", "tap 4", "back", "tap 6", "back", "tap 8", "back",
+                "tap 7", "back", "tap 4", "back", "tap 6", "back", "tap 8", "swipe left", "back",
                 "tap 3", "tap 7", "slide 5 1", "tap 6", "tap 8", "tap 6", "back", "tap 3", "toggle 4", "back");
 
             Assert.Contains("[3] row: Heartbeat - A resting heart.\n[4] row: Mitosis - A cell dividing.\n[5] row: Old Map - The coast in 1652.\n[6] row: Osmosis - Water crossing a membrane.\n[7] row: Plant Cell - The parts of a plant cell.\n[8] row: Plant Organs - Leaf and root.", s[3]);
@@ -108,15 +108,16 @@ namespace eduReader.Tests
             Assert.Contains("[web] file://" + data + "/MediaItems/osmosis/index.html\n=== Animation - Osmosis ===", s[19]);
             Assert.True(File.Exists(Path.Combine(data, "MediaItems", "osmosis", "index.html")));
             Assert.Contains("=== Image ===\nimage: " + data + "/MediaItems/leaf.png\n[1] label: Leaf", s[21]);
-            Assert.Contains("[audio] playing " + data + "/MediaItems/heartbeat.wav at 0 ms of 1500 ms\n=== Audio - Heartbeat ===", s[23]);
-            Assert.Contains("[audio] paused at ", s[24]);
-            Assert.Contains("heartbeat.wav at 1 ms of 1500 ms", s[26]);
-            Assert.Contains("[audio] paused at ", s[27]);
-            Assert.Contains("heartbeat.wav at 0 ms of 1500 ms", s[28]);
-            Assert.Contains("[audio] stopped", s[29]);
-            Assert.Contains("switch: on", s[31]);
-            Assert.DoesNotContain("[audio] stopped", s[32]);
-            Assert.Contains("=== Media ===", s[32]);
+            Assert.Contains("=== Image ===\nimage: " + data + "/MediaItems/root.png\n[1] label: Root", s[22]);
+            Assert.Contains("[audio] playing " + data + "/MediaItems/heartbeat.wav at 0 ms of 1500 ms\n=== Audio - Heartbeat ===", s[24]);
+            Assert.Contains("[audio] paused at ", s[25]);
+            Assert.Contains("heartbeat.wav at 1 ms of 1500 ms", s[27]);
+            Assert.Contains("[audio] paused at ", s[28]);
+            Assert.Contains("heartbeat.wav at 0 ms of 1500 ms", s[29]);
+            Assert.Contains("[audio] stopped", s[30]);
+            Assert.Contains("switch: on", s[32]);
+            Assert.DoesNotContain("[audio] stopped", s[33]);
+            Assert.Contains("=== Media ===", s[33]);
         }
 
         [Fact]
