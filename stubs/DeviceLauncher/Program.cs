@@ -276,7 +276,7 @@ namespace DeviceLauncher
                 if (activity.ContentView != null)
                     WalkView(activity.ContentView);
             }
-            foreach (var gone in renderers.Keys.Except(seen).ToList())
+            foreach (var gone in renderers.Keys.Except(seen).Where(web => !Covered(web)).ToList())
             {
                 renderers[gone].DispatchDetachedFromWindow();
                 renderers.Remove(gone);
@@ -285,6 +285,16 @@ namespace DeviceLauncher
                 foreach (var dialog in Phone.Dialogs)
                     screen.AppendLine($"dialog: {dialog.Text} [{string.Join("|", dialog.Buttons)}]");
             return screen.ToString();
+        }
+
+        // On a phone a page under a pushed page stays in its window, hidden: its web view is not detached.
+        static bool Covered(Element element)
+        {
+            var covered = false;
+            for (; element.Parent != null; element = element.Parent)
+                covered |= element.Parent is NavigationPage navigation && element != navigation.CurrentPage
+                    && navigation.Navigation.NavigationStack.Contains(element);
+            return covered && element is Xamarin.Forms.Application;
         }
 
         static readonly HashSet<Picker> pickers = new HashSet<Picker>();

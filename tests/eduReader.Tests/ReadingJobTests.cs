@@ -173,7 +173,8 @@ namespace eduReader.Tests
             Assert.Contains("=== Assessments ===\n[1] row: Page 2 - Units 1\n[2] row: Page 4 - Units 2\n", steps[11]);
             Assert.Contains("=== Dictionary ===", steps[13]);
             Assert.Contains("=== Calculator ===", steps[15]);
-            Assert.Matches("=== Life Sciences Grade 10 ===\n(.*\n)*\\[\\d+\\] web: ", steps[17]);
+            // Close shows the book again where it was: the reader under the pushed pages kept its web view.
+            Assert.Matches("=== Life Sciences Grade 10 ===\n(.*\n)*\\[\\d+\\] web: .*#2&4&2&6\n\\[\\d+\\] slider: 2 ", steps[17]);
         }
     }
 }
