@@ -21,6 +21,13 @@ namespace eduReader.Droid
 			if (player == null)
 			{
 				this.player = new MediaPlayer();
+				this.player.Prepared += (s, e) =>
+				{
+					var duration = this.player.CurrentPosition;
+					this.player.Start();
+				};
+				this.player.Error += (s, e) => {
+				};
 			}
 			else
 			{
@@ -28,13 +35,6 @@ namespace eduReader.Droid
 			}
 			this.player.SetDataSource(uri);
 			this.player.Prepare();
-			this.player.Prepared += (s, e) =>
-			{
-				var duration = this.player.CurrentPosition;
-				this.player.Start();
-			};
-			this.player.Error += (s, e) => {
-			};
 		}
 
 		public void PauseAudioFile()

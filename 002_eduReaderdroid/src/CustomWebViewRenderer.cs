@@ -23,14 +23,14 @@ namespace eduReader.Droid
                 Control.Settings.AllowContentAccess = true;
                 Control.Settings.AllowFileAccessFromFileURLs = true;
                 Control.Settings.AllowUniversalAccessFromFileURLs = true;
-                Control.LoadUrl("file:///android_asset/pdfjs/index.html?file=" + customWebView.Uri + "&obelix=" + customWebView.Password + "&Offset=" + customWebView.Offset + "&Title=" + customWebView.Title + "&LastPage=" + customWebView.PageNumber);
+                Control.LoadUrl("file:///android_asset/pdfjs/index.html?file=" + Uri.EscapeDataString(customWebView.Uri) + "&obelix=" + Uri.EscapeDataString(customWebView.Password) + "&Offset=" + customWebView.Offset + "&Title=" + Uri.EscapeDataString(customWebView.Title) + "&LastPage=" + customWebView.PageNumber);
             }
         }
 
         protected override void OnDetachedFromWindow()
         {
 			base.OnDetachedFromWindow();
-            Control.LoadUrl("<html><head></head><body>Replace</body></html>");
+            Control.LoadDataWithBaseURL(null, "<html><head></head><body>Replace</body></html>", "text/html", "UTF-8", null);
             customWebView = null;
             System.GC.Collect();
         }

@@ -19,13 +19,16 @@ namespace eduReader.droid
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            // A sticky restart after the process was killed brings no intent, so no download.
+            if (intent == null)
+                return StartCommandResult.NotSticky;
             var url = (intent.GetStringExtra("url")) as string;
             var storagelocation = JsonConvert.DeserializeObject<StorageLocationClass>(intent.GetStringExtra("storelocation"));
             string videoTitle = intent.GetStringExtra("videoTitle");
             VideoHelper videoHelper = new VideoHelper();
             videoHelper.DownloadVideoAsync(url, storagelocation, videoTitle).ContinueWith(filePath =>
             {
-                MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.Result }, "DownloadFinishMessage");
+                MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.IsFaulted ? null : filePath.Result }, "DownloadFinishMessage");
             });
             return StartCommandResult.Sticky;
         }

@@ -77,7 +77,7 @@ namespace eduReader.Droid
 
                 intent.PutExtra("url", msg.Url);
                 intent.PutExtra("storelocation", JsonConvert.SerializeObject(msg.StoreLocation));
-                intent.PutExtra("videoTitle", JsonConvert.SerializeObject(msg.VideoTitle));
+                intent.PutExtra("videoTitle", msg.VideoTitle);
                 this.StartService(intent);
             });
         }

@@ -48,7 +48,7 @@ namespace eduReader.droid
                         URLConnection ucon = videoUrl.OpenConnection();
                         ucon.Connect();
                         int lenghtOfFile = ucon.ContentLength;
-                        Java.IO.InputStream input = new Java.IO.BufferedInputStream(videoUrl.OpenStream(), lenghtOfFile);
+                        Java.IO.InputStream input = new Java.IO.BufferedInputStream(videoUrl.OpenStream());
                         Java.IO.OutputStream output = new Java.IO.FileOutputStream(filePath);
 
                         byte[] data = new byte[4096];
@@ -61,9 +61,10 @@ namespace eduReader.droid
                             MessagingCenter.Send((object)((float)total / (float)lenghtOfFile), "DownloadProgressMessage");
                             output.Write(data, 0, count);
                         }
-                        if (total != lenghtOfFile)
-                            File.Delete(filePath);
-                        else if (total == lenghtOfFile)
+                        // A length of -1 is one the server did not send.
+                        if (lenghtOfFile != -1 && total != lenghtOfFile)
+                            throw new Java.IO.IOException("The download ended before its length was received");
+                        else
                         {
                             try
                             {
@@ -72,10 +73,12 @@ namespace eduReader.droid
                                 var cancellationToken = cancellationTokenSource.Token;
                                 var filename = await storelocation.GetFileAsync(tempFileitemName + ".tmp", cancellationToken);
                                 await filename.RenameAsync(FinalFileitemName, NameCollisionOption.ReplaceExisting);
+                                filePath = System.IO.Path.Combine(storelocation.Path, FinalFileitemName);
                             }
                             catch (Exception e)
                             {
                                 File.Delete(filePath);
+                                throw;
                             }
                         }
                         output.Flush();
@@ -96,6 +99,7 @@ namespace eduReader.droid
                 // Handle any errors
                 Android.Util.Log.WriteLine(Android.Util.LogPriority.Error, "GetImageFromBitmap Error", error.Message);
                 File.Delete(filePath);
+                filePath = null;
             }
             return filePath;
         }

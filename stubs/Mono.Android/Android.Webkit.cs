@@ -49,7 +49,7 @@ namespace Android.Webkit
             StandIn.Phone.Show("[web] " + url);
             if (url.StartsWith(Viewer))
             {
-                string Query(string name) => Regex.Match(url, "[?&]" + name + "=([^&#]*)").Groups[1].Value;
+                string Query(string name) => Uri.UnescapeDataString(Regex.Match(url, "[?&]" + name + "=([^&#]*)").Groups[1].Value);
                 var file = Query("file");
                 pages = File.Exists(file) ? Regex.Matches(File.ReadAllText(file, Encoding.Latin1), @"/Type\s*/Page\b").Count : 0;
                 if (pages > 0)

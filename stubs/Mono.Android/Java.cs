@@ -40,6 +40,8 @@ namespace Java.IO
 
     public class BufferedInputStream : InputStream
     {
+        public BufferedInputStream(Stream input) : this(input, 8192) { }
+
         public BufferedInputStream(Stream input, int size)
         {
             if (size <= 0)

@@ -81,9 +81,9 @@ namespace eduReader.Tests
 
             Assert.Contains("[3] row: Life Sciences Media Pack | Awaiting Download", s[3]);
             Assert.DoesNotContain("History Media Pack", s[3]);
-            Assert.Contains("[notification] eduReader Downloading...: \"Plant Cell\" (in progress)", s[4]);
+            Assert.Contains("[notification] eduReader Downloading...: Plant Cell (in progress)", s[4]);
             Assert.Contains("row: Life Sciences Media Pack | Downloading | Heartbeat | 1 / 5 Downloaded.", s[4]);
-            Assert.Contains("[notification] eduReader Downloading...: \"Root\" (in progress)", s[5]);
+            Assert.Contains("[notification] eduReader Downloading...: Root (in progress)", s[5]);
             Assert.Contains("row: Life Sciences Media Pack | View", s[5]);
             Assert.Contains("=== Life Sciences Media Pack ===\n[1] list (pull to refresh)\n[2] row: Plant Cell - The parts of a plant cell.\n[3] row: Heartbeat - A resting heart.\n[4] row: Osmosis - Water crossing a membrane.\n[5] row: Plant Organs - Leaf and root.", s[6]);
             Assert.Contains("=== Image - Plant Cell ===", s[7]);

@@ -121,7 +121,7 @@ namespace eduReader.Tests
 
             Assert.EndsWith("=== Library ===\n[1] list (pull to refresh)\n[2] row: Life Sciences Grade 10\n[3] tap: Life Sciences Grade 10\n", steps[3]);
             Assert.Equal("refresh 1\n=== Library ===\n[1] list (pull to refresh)\n[2] row: Life Sciences Grade 10\n[3] tap: Life Sciences Grade 10\n", steps[4]);
-            Assert.Contains("[web] file:///android_asset/pdfjs/index.html?file=" + device.Data + "/Books/BIO10.pdf", steps[5]);
+            Assert.Contains("[web] file:///android_asset/pdfjs/index.html?file=" + Uri.EscapeDataString(device.Data + "/Books/BIO10.pdf") + "&", steps[5]);
             Assert.Contains("=== Life Sciences Grade 10 ===", steps[5]);
         }
 
@@ -129,7 +129,7 @@ namespace eduReader.Tests
         public void Job12_ReaderLoadsTheBookFollowsTheViewersPageReportsAndSendsItPageCommands()
         {
             var steps = Run(false, OpenBook.Concat(new[] { "type 6 3", "tap 9", "slide 6 2", "tap 7", "back", "tap 3" }).ToArray());
-            var viewer = "file:///android_asset/pdfjs/index.html?file=" + device.Data + "/Books/BIO10.pdf&obelix=leaf-42&Offset=2&Title=Life Sciences Grade 10&LastPage=";
+            var viewer = "file:///android_asset/pdfjs/index.html?file=" + Uri.EscapeDataString(device.Data + "/Books/BIO10.pdf") + "&obelix=leaf-42&Offset=2&Title=Life%20Sciences%20Grade%2010&LastPage=";
             // From the web view, numbered from first, at a book page (PDF page + 2 of 6): the viewer's report, slider, entry, page count.
             string Bar(int first, int page, int lastPage = 1) => $"[{first}] web: {viewer}{lastPage}#{page}&{page + 2}&2&6\n[{first + 1}] slider: {page} (0..4)\n" +
                 $"[{first + 2}] tap: image chev_left.png\n[{first + 3}] entry: {page} ()\n[{first + 4}] label: /4\n";
