@@ -1,5 +1,5 @@
 // Stands in for the files on the publisher's web host and media host: made at start from the seed, small but real
-// (password-protected PDF books, PNG covers and images, a GIF, a WAV, an MP4 container, zips holding index.html).
+// (password-protected PDF books, PNG covers and images, a GIF, a WAV, an MP4 container, zips holding index.html and a css folder).
 using System.Buffers.Binary;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -40,8 +40,14 @@ public static class MadeFiles
     {
         using var stream = new MemoryStream();
         using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("index.html").Open()))
-            writer.Write($"<!DOCTYPE html><html><head><title>{title}</title></head><body><h1>{title}</h1>{body}</body></html>");
+        {
+            // As zip tools write a folder: its own entry, then its files.
+            zip.CreateEntry("css/");
+            using (var writer = new StreamWriter(zip.CreateEntry("css/style.css").Open()))
+                writer.Write("h1 { color: #4caf50; }");
+            using (var writer = new StreamWriter(zip.CreateEntry("index.html").Open()))
+                writer.Write($"<!DOCTYPE html><html><head><title>{title}</title><link rel=\"stylesheet\" href=\"css/style.css\"></head><body><h1>{title}</h1>{body}</body></html>");
+        }
         return stream.ToArray();
     }
 

@@ -87,5 +87,17 @@ namespace eduReader.Tests
             Assert.True(await StorageHelper.CheckBookExists("HIS10"));
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(TestDevice.DataFolder, "Books", "HIS10.pdf")));
         }
+
+        [Fact]
+        public async Task ADownloadThatFailsThrowsToItsCallerAndNeverReportsOneHundred()
+        {
+            foreach (var name in new[] { "Books", "MediaItems", "Tmp" })
+                await StorageHelper.CreateFolder(name);
+            var progress = new Progress();
+
+            await Assert.ThrowsAsync<System.Net.Http.HttpRequestException>(() => DownloadHelper.DownloadPDF("NONE", "no-such-book", 0, progress, CancellationToken.None));
+            await Assert.ThrowsAsync<System.Net.Http.HttpRequestException>(() => DownloadHelper.DownloadMediaItem("no-such.png", "image", progress, CancellationToken.None));
+            Assert.False(progress.Done.Task.IsCompleted);
+        }
     }
 }

@@ -23,8 +23,8 @@ namespace eduReader.Tests
                 // Books: ben's History licence is row 2, and a third row when RestServiceTests has claimed its voucher;
                 // Start Downloads is then 4, else 3 (a toggle or tap the screen has not is refused).
                 "toggle 2", "toggle 3", "tap 4", "tap 3", "waitfor Next Step", "tap 2", "waitfor Videos",
-                // Media: images off, videos on.
-                "toggle 2", "toggle 5", "tap 6", "waitfor Next Step", "tap 2", "waitfor Colonial Era Quiz",
+                // Media: all off, Start and Cancel stays on this step; then images off, videos on.
+                "toggle 2", "toggle 3", "toggle 4", "tap 6", "answer Cancel", "toggle 3", "toggle 4", "toggle 5", "tap 6", "waitfor Next Step", "tap 2", "waitfor Colonial Era Quiz",
                 // Assessments: the History quiz off.
                 "toggle 3", "tap 4", "waitfor Finish Setup", "tap 2");
         }
@@ -71,6 +71,9 @@ namespace eduReader.Tests
             Assert.StartsWith("%PDF", File.ReadAllText(In("Books/BIO10.pdf")));
             Assert.True(File.Exists(In("Covers/bio10.png")));
             Assert.False(File.Exists(In("Books/HIS10.pdf")));
+            var cancelled = device.Setup.Split("\n> ").Single(step => step.StartsWith("answer Cancel"));
+            Assert.Contains("button: Start Downloads", cancelled);
+            Assert.DoesNotContain("All your media items have been downloaded", cancelled);
             Assert.Contains("All your media items have been downloaded", device.Setup);
             Assert.Equal(new[] { "heartbeat.wav", "mitosis.mp4", "osmosis.zip" }, Directory.GetFiles(In("MediaItems")).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Contains("All your assessments have been downloaded", device.Setup);

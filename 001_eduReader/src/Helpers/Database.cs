@@ -279,7 +279,7 @@ namespace eduReader.Helpers
                             else
                             {
                                 insertedItem = matching[0];
-                                for (int i = 0; i < matching.Count - 1; i++)
+                                for (int i = 0; i < matching.Count; i++)
                                 {
                                     var id = matching[i].OfflineId;
                                     if (i > 0)
@@ -558,7 +558,7 @@ namespace eduReader.Helpers
                             else
                             {
                                 insertedItem = matching[0];
-                                for (int i = 0; i < matching.Count - 1; i++)
+                                for (int i = 0; i < matching.Count; i++)
                                 {
                                     var id = matching[i].OfflineId;
                                     if (i > 0)
@@ -633,7 +633,7 @@ namespace eduReader.Helpers
                             else
                             {
                                 insertedItem = matching[0];
-                                for (int i = 0; i < matching.Count - 1; i++)
+                                for (int i = 0; i < matching.Count; i++)
                                 {
                                     var id = matching[i].OfflineId;
                                     if (i > 0)
@@ -706,6 +706,9 @@ namespace eduReader.Helpers
                                 break;
                             case "gallery":
                                 IconName = "th_large.png";
+                                break;
+                            case "audio":
+                                IconName = "music.png";
                                 break;
                             default:
                                 break;
@@ -879,7 +882,7 @@ namespace eduReader.Helpers
                             else
                             {
                                 insertedItem = matching[0];
-                                for (int i = 0; i < matching.Count - 1; i++)
+                                for (int i = 0; i < matching.Count; i++)
                                 {
                                     var id = matching[i].OfflineId;
                                     if (i > 0)
@@ -962,7 +965,7 @@ namespace eduReader.Helpers
                             else
                             {
                                 insertedItem = matching[0];
-                                for (int i = 0; i < matching.Count - 1; i++)
+                                for (int i = 0; i < matching.Count; i++)
                                 {
                                     var id = matching[i].OfflineId;
                                     if (i > 0)

@@ -58,7 +58,7 @@ namespace eduReader.Helpers
             return document.Path;
         }
 
-        public async static void DownloadPDF(string StockCode, string ItemName, int ItemId, IProgress<double> progress, CancellationToken CancelToken)
+        public async static Task DownloadPDF(string StockCode, string ItemName, int ItemId, IProgress<double> progress, CancellationToken CancelToken)
         {
             bool FileIsWritten = false;
 
@@ -123,6 +123,9 @@ namespace eduReader.Helpers
                             break;
                         }
 
+                        if (read == 0)
+                            throw new System.IO.IOException("The download ended before its length was received");
+
                         byte[] Converted = new byte[read];
 
                         buffer.ToList().CopyTo(0, Converted, 0, read);
@@ -138,15 +141,16 @@ namespace eduReader.Helpers
                      System.GC.Collect();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                WritableItem.Dispose();
+                throw;
             }
 
             return;
         }
 
-        public async static void DownloadMediaItem(string ItemName, string FileType, IProgress<double> progress, CancellationToken CancelToken)
+        public async static Task DownloadMediaItem(string ItemName, string FileType, IProgress<double> progress, CancellationToken CancelToken)
         {
             IFolder UserMediaFolder = await StorageHelper.GetUserMediaFolder();
            
@@ -228,6 +232,9 @@ namespace eduReader.Helpers
                             break;
                         }
 
+                        if (read == 0)
+                            throw new System.IO.IOException("The download ended before its length was received");
+
                         byte[] Converted = new byte[read];
 
                         buffer.ToList().CopyTo(0, Converted, 0, read);
@@ -245,16 +252,16 @@ namespace eduReader.Helpers
                      System.GC.Collect();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if(progress!= null)
-                    progress.Report(100);
+                WritableItem.Dispose();
+                throw;
             }
 
             return;
         }
 
-        public async static void DownloadAssessment(string ItemName, int ItemId, IProgress<double> progress, CancellationToken CancelToken)
+        public async static Task DownloadAssessment(string ItemName, int ItemId, IProgress<double> progress, CancellationToken CancelToken)
         {
             bool FileIsWritten = false;
 
@@ -319,6 +326,9 @@ namespace eduReader.Helpers
                             break;
                         }
 
+                        if (read == 0)
+                            throw new System.IO.IOException("The download ended before its length was received");
+
                         byte[] Converted = new byte[read];
 
                         buffer.ToList().CopyTo(0, Converted, 0, read);
@@ -334,9 +344,10 @@ namespace eduReader.Helpers
                      System.GC.Collect();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                WritableItem.Dispose();
+                throw;
             }
 
             return;

@@ -400,7 +400,7 @@ namespace eduReader.Helpers
                 IList<IFile> files = await folder.GetFilesAsync();
                 foreach (IFile file in files)
                 {
-                    var openfile = await file.OpenAsync(PCLStorage.FileAccess.Read);
+                    using (var openfile = await file.OpenAsync(PCLStorage.FileAccess.Read)) { }
                 }
 
             }

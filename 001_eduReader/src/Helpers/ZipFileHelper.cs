@@ -13,7 +13,7 @@ namespace eduReader.Helpers
         {
             IFolder Mediafolder = await StorageHelper.GetUserMediaFolder();
 
-            string NewFolderName = ZipFileName.Substring(0, ZipFileName.IndexOf('.'));
+            string NewFolderName = Path.GetFileNameWithoutExtension(ZipFileName);
 
             IFolder NewFolder = await Mediafolder.CreateFolderAsync(NewFolderName, CreationCollisionOption.OpenIfExists);
 
@@ -56,9 +56,15 @@ namespace eduReader.Helpers
 
                         }
 
-                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(entry.FullName, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        if (entry.FullName.EndsWith("/"))
                         {
-                            await entry.Open().CopyToAsync(outPutStream);
+                            continue;
+                        }
+
+                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(entry.FullName, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        using (Stream entryStream = entry.Open())
+                        {
+                            await entryStream.CopyToAsync(outPutStream);
                         }
 
                     }
@@ -78,7 +84,7 @@ namespace eduReader.Helpers
         {
             IFolder Mediafolder = await StorageHelper.GetUserAssessmentFolder();
 
-            string NewFolderName = ZipFileName.Substring(0, ZipFileName.IndexOf('.'));
+            string NewFolderName = Path.GetFileNameWithoutExtension(ZipFileName);
 
             IFolder NewFolder = await Mediafolder.CreateFolderAsync(NewFolderName, CreationCollisionOption.OpenIfExists);
 
@@ -124,9 +130,15 @@ namespace eduReader.Helpers
 
                         }
 
-                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(FullEntry, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        if (FullEntry.EndsWith("/"))
                         {
-                            await entry.Open().CopyToAsync(outPutStream);
+                            continue;
+                        }
+
+                        using (Stream outPutStream = await (await NewFolder.CreateFileAsync(FullEntry, CreationCollisionOption.ReplaceExisting)).OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+                        using (Stream entryStream = entry.Open())
+                        {
+                            await entryStream.CopyToAsync(outPutStream);
                         }
 
                     }

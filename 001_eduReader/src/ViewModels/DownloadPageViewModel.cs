@@ -450,15 +450,15 @@ namespace eduReader.ViewModels
                     bool answer = await DisplayAlert("Warning", "It seems the file you are trying to download has failed", "Restart", "Skip");
                     if (answer == true)
                     {
+                        // The failed download has ended, so DoDownload may start the head again.
+                        IsDownloading = false;
                         DoDownload();
                     }
                     else
                     {
-                        // Skip drops the head of the queue, which is the book that was
-                        // downloading, so DoDownload turns to the next one; DoDownload only starts
-                        // when IsDownloading is false.
-                        Queue.RemoveAt(0);
-                        DoDownload();
+                        // Skip puts the book that was downloading back to Awaiting Download and
+                        // drops it from the head of the queue, then starts the next one.
+                        ResetDownloader(UserLicences.ToList().FindIndex(x => x.Id == Queue[0].LicenceId), false);
                     }
                 }
                 else
@@ -696,7 +696,7 @@ namespace eduReader.ViewModels
         /// <summary>
         /// Asks the server for the download details of one licence. It caches the first entry's
         /// password under the licence id and stock code, while a null response is returned
-        /// unchanged and skips the cache. The catch rethrows, so errors reach DoDownload.
+        /// unchanged and skips the cache. Any error also returns null, which DoDownload marks Failed.
         /// </summary>
         private async Task<List<DownloadResponse>> GetDownloadDetails(int LicenceId, string StockCode)
         {
@@ -713,7 +713,7 @@ namespace eduReader.ViewModels
             }
             catch (Exception)
             {
-                throw;
+                return null;
             }
         }
 
@@ -866,6 +866,7 @@ namespace eduReader.ViewModels
                         TotalMediaItemCountForDownload = MediaItemLinkItems.Count;
                         if (TotalMediaItemCountForDownload > 0)
                         {
+                            NoMediaDownloads = false;
                             ShowMediaStartDownload = true;
                             AmountDownloadText = "0 Out Of " + TotalMediaItemCountForDownload + " Downloaded.";
                             MediaStartDownloadText = "You Have " + TotalMediaItemCountForDownload + " Media Items To Download";
@@ -890,9 +891,7 @@ namespace eduReader.ViewModels
             }
             catch (Exception)
             {
-                // Errors are rethrown; the finally block still clears IsLoading before the
-                // exception leaves the method.
-                throw;
+                await notificator.Notify(ToastNotificationType.Error, "Error", "We could not retrieve your media items from the server, please try again.", TimeSpan.FromSeconds(4));
             }
             finally
             {
@@ -945,12 +944,12 @@ namespace eduReader.ViewModels
                         CurrentMediaItemDownloadingProgress = percent / 100;
 
                         // Only a report of exactly 100 advances the run. Example with 5 items:
-                        // finishing index 2 sets the overall bar to 2 / 4 = 0.5 and the text to "3
+                        // finishing index 2 sets the overall bar to 3 / 5 = 0.6 and the text to "3
                         // Out Of 5 Downloaded.", then index 3 starts.
                         if (percent == 100)
                         {
                             MediaCts = null;
-                            TotalMediaDownloadProgress = CurrentMediaDownloadIndex / (Double)(TotalMediaItemCountForDownload - 1);
+                            TotalMediaDownloadProgress = (CurrentMediaDownloadIndex + 1) / (Double)TotalMediaItemCountForDownload;
                             CurrentMediaItemDownloadingProgress = 0;
                             AmountDownloadText = (CurrentMediaDownloadIndex + 1) + " Out Of " + TotalMediaItemCountForDownload + " Downloaded.";
                             CurrentMediaDownloadIndex++;
@@ -993,15 +992,15 @@ namespace eduReader.ViewModels
         }
 
         /// <summary>
-        /// Passes every listed licence to AddToQueue, where only the first call can start a
-        /// download and later ones wait in the queue. The loop runs over the collection that
-        /// existed when it began, since UpdateListItems assigns a new one instead of changing it.
+        /// Passes every licence awaiting download to AddToQueue, where only the first call can start a
+        /// download and later ones wait in the queue; a queued one stays queued, since AddToQueue
+        /// toggles. The loop runs over a list taken when it began.
         /// </summary>
         private void DoDownloadAllBooks(object obj)
         {
             try
             {
-                foreach (var item in UserLicences)
+                foreach (var item in UserLicences.Where(x => x.ItemStatus == "Awaiting Download").ToList())
                 {
                     PCache cache = new PCache
                     {

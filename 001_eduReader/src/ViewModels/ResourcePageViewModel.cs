@@ -219,13 +219,13 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
 
             });
 
-            // Each finished file advances the shared index and continues with the next file on a
-            // worker task. With 5 files, the third finish sets the index to 3 and the text to "3 /
+            // Each finished file advances the shared index and continues with the next file on the
+            // UI thread. With 5 files, the third finish sets the index to 3 and the text to "3 /
             // 5 Downloaded."
             MessagingCenter.Subscribe<object>(this, "DownloadFinishMessage", (Complete) =>
             {
 
-                Task.Factory.StartNew(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     CurrentMediaDownloadIndex++;
                     AmountDownloadText = CurrentMediaDownloadIndex + " / " + TotalMediaItemCountForDownload + " Downloaded.";
@@ -351,7 +351,7 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
                 {
 
                     // With no stored licences offline, only a toast is shown and the list
-                    // properties stay unchanged, so IsLoading keeps its value.
+                    // properties stay unchanged; IsLoading is cleared below.
                     if (LicenceCount >= 1)
                     {
                         List<UserResourceLicences> Licences = Database.GetStoredUserResourceLicences();
@@ -375,14 +375,16 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
 
                 };
 
-                // Runs after both branches; an exception that reaches the outer catch skips it,
-                // and ListRefreshing stays true.
+                // Runs after both branches; the outer catch clears both as well.
                 ListRefreshing = false;
+                IsLoading = false;
 
             }
             catch (Exception ex)
             {
 
+                ListRefreshing = false;
+                IsLoading = false;
                 await this.DisplayAlert("Error", "We could not retrieve your licences from the server, please try logging out and back in", "Ok");
 
             }
@@ -510,28 +512,43 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
             UserResourceLicences ResourceItem = UserResourceLicences.FirstOrDefault(x => x.Id == Item.Id);
             ResourceItem.IsDownloading = true;
 
-            // GetResourceMediaItems returns object, so its result is assigned through dynamic.
-            ResourceMediaItems = (dynamic)(await GetResourceMediaItems(Item.FK_ProductContentStockCode));
-
-            var GalleryItems = new List<PublisherMedia>();
-
-            if (ResourceMediaItems.Any(x => x.FileType == "gallery"))
+            try
             {
-                GalleryItems = ResourceMediaItems.Where(x => x.FileType == "gallery").ToList();
-                // Gallery entries are removed and their items appended at the end, one request per
-                // id. A gallery "12,15" adds two entries, and the count below includes them.
-                foreach (var GalleryItem in GalleryItems)
+                // GetResourceMediaItems returns object, so its result is assigned through dynamic.
+                ResourceMediaItems = (dynamic)(await GetResourceMediaItems(Item.FK_ProductContentStockCode));
+
+                var GalleryItems = new List<PublisherMedia>();
+
+                if (ResourceMediaItems.Any(x => x.FileType == "gallery"))
                 {
-
-                    ResourceMediaItems.Remove(GalleryItem);
-                    string[] GalleryFulIdCSV = GalleryItem.GalleryItems.Split(new[] { ',' });
-
-                    foreach (string GalleryItemId in GalleryFulIdCSV)
+                    GalleryItems = ResourceMediaItems.Where(x => x.FileType == "gallery").ToList();
+                    // Gallery entries are removed and their items appended at the end, one request per
+                    // id. A gallery "12,15" adds two entries, and the count below includes them.
+                    foreach (var GalleryItem in GalleryItems)
                     {
-                        PublisherMedia GalleryMediaDetails = await RestService.GetMediaItemDetails(Int32.Parse(GalleryItemId));
-                        ResourceMediaItems.Add(GalleryMediaDetails);
+
+                        ResourceMediaItems.Remove(GalleryItem);
+                        string[] GalleryFulIdCSV = GalleryItem.GalleryItems.Split(new[] { ',' });
+
+                        foreach (string GalleryItemId in GalleryFulIdCSV)
+                        {
+                            PublisherMedia GalleryMediaDetails = await RestService.GetMediaItemDetails(Int32.Parse(GalleryItemId));
+                            ResourceMediaItems.Add(GalleryMediaDetails);
+                        }
                     }
                 }
+            }
+            catch (Exception)
+            {
+                // The media list or a gallery's items could not be had (the list request returns
+                // its exception, which the dynamic assignment throws): the pack goes back to
+                // Awaiting Download and the queue moves on.
+                IsDownloading = false;
+                ResourceItem.IsDownloading = false;
+                Item.ItemStatus = "Awaiting Download";
+                CheckQueue(Item);
+                await notificator.Notify(ToastNotificationType.Error, "Warning", "Something Went Wrong While Downloading The Media Pack", TimeSpan.FromSeconds(2));
+                return;
             }
 
             Database.SaveResourceMediaItems(ResourceMediaItems);
@@ -568,9 +585,9 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
 
                 if (await MediaFolder.CheckExistsAsync(FileName) == ExistenceCheckResult.FileExists)
                 {
-                    // Overall progress is the index over count minus one. With 5 files, skipping
-                    // index 2 gives 2/4 = 0.5, and the last index gives 1.
-                    TotalMediaDownloadProgress = ((double)CurrentMediaDownloadIndex)/(TotalMediaItemCountForDownload-1);
+                    // Overall progress is the files done over the count. With 5 files, skipping
+                    // index 2 gives 3/5 = 0.6, and the last index gives 1.
+                    TotalMediaDownloadProgress = ((double)CurrentMediaDownloadIndex + 1)/TotalMediaItemCountForDownload;
                     CurrentMediaItemDownloadingProgress = 0;
                     // Counts the skipped file as done before the index moves on, e.g. index 2 of 5
                     // shows "3 / 5 Downloaded."

@@ -127,9 +127,8 @@ namespace eduReader.Views.ReaderPartials
 
                         //Do The Download - Pass Token For Cancellation
                         await Task.Run(() =>
-                        {
-                            DownloadHelper.DownloadAssessment(DownloadFileName, Assessment.AssessmentId, progress, AssessmentCancelToken);
-                        }, AssessmentCancelToken);
+                            DownloadHelper.DownloadAssessment(DownloadFileName, Assessment.AssessmentId, progress, AssessmentCancelToken)
+                        , AssessmentCancelToken);
                     }
                     catch (Exception errorDownloading)
                     {
@@ -140,7 +139,7 @@ namespace eduReader.Views.ReaderPartials
             }
             catch (Exception error)
             {
-                //Silent fail
+                ShowAssessmentList();
             }
         }
 

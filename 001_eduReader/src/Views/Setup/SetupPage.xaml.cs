@@ -214,7 +214,7 @@ namespace eduReader.Views.Setup
 
                 try
                 {
-                    Task.Run(() => DownloadHelper.DownloadPDF(lic.FK_ProductContentStockCode, downloadDetails.Location, lic.Id, progress, cToken));
+                    await Task.Run(() => DownloadHelper.DownloadPDF(lic.FK_ProductContentStockCode, downloadDetails.Location, lic.Id, progress, cToken));
                 }
                 catch (TaskCanceledException)
                 {
@@ -321,9 +321,9 @@ namespace eduReader.Views.Setup
                 if (CTA == true)
                 {
                     StartStepFour(null, null);
-                    return;
                 }
 
+                return;
             }
 
             if (swtchImages.On)
@@ -425,7 +425,16 @@ namespace eduReader.Views.Setup
                 }
             });
 
-            Task.Run(() => DownloadHelper.DownloadMediaItem(currentItem.FileName, currentItem.FileType, progress, MediaCancelToken), MediaCancelToken);
+            try
+            {
+                await Task.Run(() => DownloadHelper.DownloadMediaItem(currentItem.FileName, currentItem.FileType, progress, MediaCancelToken), MediaCancelToken);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Error", "Something went wrong while downloading the current item", "Ok");
+
+                DownloadMediaItem(queue);
+            }
 
         }
 
@@ -599,7 +608,16 @@ namespace eduReader.Views.Setup
             var cts = new CancellationTokenSource();
             var AssessmentCancelToken = cts.Token;
 
-            await Task.Run(() => DownloadHelper.DownloadAssessment(DownloadFileName, currentItem.AssessmentId, progress, AssessmentCancelToken), AssessmentCancelToken);
+            try
+            {
+                await Task.Run(() => DownloadHelper.DownloadAssessment(DownloadFileName, currentItem.AssessmentId, progress, AssessmentCancelToken), AssessmentCancelToken);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("Error", "Something went wrong while downloading the current item", "Ok");
+
+                DownloadAssessments(queue);
+            }
 
         }
 
