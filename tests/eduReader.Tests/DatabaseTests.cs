@@ -25,10 +25,10 @@ namespace eduReader.Tests
         [Fact]
         public void LicenceSyncKeepsUnchangedRowsReplacesChangedOnesDropsRevokedOnesAndAddsNewOnes()
         {
-            Database.StoreUseLicencesInTable(new List<UserLicences> { Licence(1, "Biology"), Licence(2, "Maths"), Licence(3, "History") });
+            Database.StoreUserLicencesInTable(new List<UserLicences> { Licence(1, "Biology"), Licence(2, "Maths"), Licence(3, "History") });
             var before = Database.GetStoredUserLicences().ToDictionary(l => l.Id, l => l.OfflineId);
 
-            Database.StoreUseLicencesInTable(new List<UserLicences> { Licence(1, "Biology"), Licence(2, "Maths 2nd ed"), Licence(4, "Physics") });
+            Database.StoreUserLicencesInTable(new List<UserLicences> { Licence(1, "Biology"), Licence(2, "Maths 2nd ed"), Licence(4, "Physics") });
 
             var after = Database.GetStoredUserLicences().OrderBy(l => l.Id).ToList();
             Assert.Equal(new[] { 1, 2, 4 }, after.Select(l => l.Id));
@@ -68,13 +68,13 @@ namespace eduReader.Tests
         public void LogoutForgetsTheUserAndEverythingStoredForThem()
         {
             Database.InsertUserPasswordCache(new ULoginCache { UserName = "pupil@school.example", Password = CryptoHelper.EncryptPassword("right") });
-            Database.StoreUseLicencesInTable(new List<UserLicences> { Licence(1, "Biology") });
+            Database.StoreUserLicencesInTable(new List<UserLicences> { Licence(1, "Biology") });
             Database.StoreOfflineNote("text", 3, 1, "BIO10", "Title", "Book");
             Database.AddNewTask(new TodoTask { Detail = "Read chapter 2", PriotityLevel = 1 });
 
             Database.Logout();
 
-            Assert.Null(Database.CheckForRememeredUser());
+            Assert.Null(Database.CheckForRememberedUser());
             Assert.Equal(0, Database.GetCountOfStoredUserLicences());
             Assert.Equal(0, Database.GetCountOfStoredNotes());
             Assert.Equal(0, Database.GetCountOfAllTasks());

@@ -63,7 +63,7 @@ namespace eduReader.Tests
             await StorageHelper.CreateFolder("Covers");
             foreach (var file in new[] { "Books/BIO10.pdf", "Books/OLD10.pdf", "Covers/bio10.jpg" })
                 File.WriteAllText(Path.Combine(TestDevice.DataFolder, file), "x");
-            Database.StoreUseLicencesInTable(new List<UserLicences>
+            Database.StoreUserLicencesInTable(new List<UserLicences>
             {
                 new UserLicences { Id = 1, ProductName = "Biology 10", FK_ProductContentStockCode = "BIO10", ExpiryDate = DateTime.Now.AddDays(30), imageNameLocation = "covers/bio10.jpg" },
                 new UserLicences { Id = 2, ProductName = "Old 10", FK_ProductContentStockCode = "OLD10", ExpiryDate = DateTime.Now.AddDays(-1), imageNameLocation = "old10.jpg" },

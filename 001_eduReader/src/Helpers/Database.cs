@@ -53,7 +53,7 @@ namespace eduReader.Helpers
 
         }
 
-        public static ULoginCache CheckForRememeredUser()
+        public static ULoginCache CheckForRememberedUser()
         {
 
             using (SQLiteConnection database = DependencyService.Get<ISQLite>().GetConnection())
@@ -85,7 +85,7 @@ namespace eduReader.Helpers
             }
         }
 
-        public static void ChangeRememeberMeStatusForUser(string UserName,bool Status)
+        public static void ChangeRememberMeStatusForUser(string UserName,bool Status)
         {
             using (SQLiteConnection database = DependencyService.Get<ISQLite>().GetConnection())
             {
@@ -244,7 +244,7 @@ namespace eduReader.Helpers
 
         }
 
-        public static void StoreUseLicencesInTable(List<UserLicences> Licences)
+        public static void StoreUserLicencesInTable(List<UserLicences> Licences)
         {
             try
             {
@@ -510,7 +510,7 @@ namespace eduReader.Helpers
             }
         }
 
-        public static BookPagePositionCache GetCachedBookPostition(string StockCode)
+        public static BookPagePositionCache GetCachedBookPosition(string StockCode)
         {
             using (SQLiteConnection database = DependencyService.Get<ISQLite>().GetConnection())
             {
@@ -803,11 +803,11 @@ namespace eduReader.Helpers
             }
         }
 
-        public static PublisherMedia GetMediaItemByOfflineId(int ItemDbID)
+        public static PublisherMedia GetMediaItemById(int ItemId)
         {
             using (SQLiteConnection database = DependencyService.Get<ISQLite>().GetConnection())
             {
-                return database.Table<PublisherMedia>().Where(x => x.Id == ItemDbID).First();
+                return database.Table<PublisherMedia>().Where(x => x.Id == ItemId).First();
             }
         }
 
@@ -1073,8 +1073,8 @@ namespace eduReader.Helpers
             using (SQLiteConnection database = DependencyService.Get<ISQLite>().GetConnection())
             {
 
-                var sss = database.Table<PCache>().ToList();
-                foreach (var item in sss)
+                var passwords = database.Table<PCache>().ToList();
+                foreach (var item in passwords)
                 {
 
                 }

@@ -16,11 +16,11 @@ namespace eduReader.Helpers
         {
             foreach (var item in ItemsToDownload)
             {
-                var handler = new HttpClient {
+                var client = new HttpClient {
                     MaxResponseContentBufferSize = 9999999,
                 };
 
-                await handler.GetByteArrayAsync(item.Location).ContinueWith(async (data) => 
+                await client.GetByteArrayAsync(item.Location).ContinueWith(async (data) => 
                 {        
                     IFolder folder = await FileSystem.Current.LocalStorage.GetFolderAsync("Covers");
 
@@ -40,12 +40,12 @@ namespace eduReader.Helpers
 
         public async static Task<string> DownloadCoverImage(string imageName) 
         {
-            var handler = new HttpClient();
-            handler.MaxResponseContentBufferSize = 9999999;
+            var client = new HttpClient();
+            client.MaxResponseContentBufferSize = 9999999;
 
             var url = "http://www.publisher.example/images/PublisherProductImages/" + imageName;
 
-            byte[] imgBytes = await handler.GetByteArrayAsync(url);
+            byte[] imgBytes = await client.GetByteArrayAsync(url);
             IFolder folder = await FileSystem.Current.LocalStorage.GetFolderAsync("Covers");
 
             await folder.CreateFileAsync(imageName, CreationCollisionOption.ReplaceExisting);
@@ -75,10 +75,10 @@ namespace eduReader.Helpers
 			long receivedBytes = 0;
 			long totalBytes = 0;
 
-            var handler = new HttpClient() { Timeout = TimeSpan.FromSeconds(1000) };
+            var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(1000) };
             try
             {
-                using (var response = (await handler.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var response = (await client.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
@@ -118,7 +118,7 @@ namespace eduReader.Helpers
                             await Task.Yield();
 
                             if(progress!= null)
-                                progress.Report(Convert.ToDouble(3000));
+                                progress.Report(3000);
 
                             break;
                         }
@@ -132,7 +132,7 @@ namespace eduReader.Helpers
 
                         WritableItem.Write(Converted, 0, Converted.Length);
 
-                        var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
+                        var percentage = ((float)ReceivedBytes / TotalBytes) * 100;
 
                         if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);
@@ -182,10 +182,10 @@ namespace eduReader.Helpers
 			long receivedBytes = 0;
 			long totalBytes = 0;
 
-            var handler = new HttpClient();
+            var client = new HttpClient();
             try
             {
-                using (var response = (await handler.GetAsync(MediaRootPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var response = (await client.GetAsync(MediaRootPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
@@ -227,7 +227,7 @@ namespace eduReader.Helpers
                             }
 
                             if(progress!= null)
-                                progress.Report(Convert.ToDouble(100));
+                                progress.Report(100);
 
                             break;
                         }
@@ -241,7 +241,7 @@ namespace eduReader.Helpers
 
                         WritableItem.Write(Converted, 0, Converted.Length);
 
-                        var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
+                        var percentage = ((float)ReceivedBytes / TotalBytes) * 100;
 
                         if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);
@@ -278,10 +278,10 @@ namespace eduReader.Helpers
             long receivedBytes = 0;
             long totalBytes = 0;
 
-            var handler = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
+            var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
             try
             {
-                using (var response = (await handler.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
+                using (var response = (await client.GetAsync(DownloadPath, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[4096];
@@ -321,7 +321,7 @@ namespace eduReader.Helpers
                             await Task.Yield();
 
                             if(progress!= null)
-                                progress.Report(Convert.ToDouble(3000));
+                                progress.Report(3000);
 
                             break;
                         }
@@ -335,7 +335,7 @@ namespace eduReader.Helpers
 
                         WritableItem.Write(Converted, 0, Converted.Length);
 
-                        var percentage = ((float)ReceivedBytes / (float)TotalBytes) * 100;
+                        var percentage = ((float)ReceivedBytes / TotalBytes) * 100;
 
                         if(progress!= null && ReceivedBytes != TotalBytes)
                             progress.Report(percentage);

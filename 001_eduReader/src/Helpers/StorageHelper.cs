@@ -302,7 +302,7 @@ namespace eduReader.Helpers
         /// <summary>
         /// Get the IFile item to use as a stream as part of the HTTPserver
         /// </summary>
-        public static async Task<IFile> GeAssessmentItemFile(string FileName)
+        public static async Task<IFile> GetAssessmentItemFile(string FileName)
         {
 
             var folder = await GetUserAssessmentFolder();
@@ -451,7 +451,7 @@ namespace eduReader.Helpers
         }
 
 
-        public static async void ListOoutAllLocalItems()
+        public static async void ListOutAllLocalItems()
         {
 
             try

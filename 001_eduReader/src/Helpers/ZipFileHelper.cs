@@ -19,9 +19,9 @@ namespace eduReader.Helpers
 
             IFile file = await StorageHelper.GetMediaItemFile(ZipFileName);
 
-            using (Stream memStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+            using (Stream zipStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
             {
-                using (ZipArchive zip = new ZipArchive(memStream))
+                using (ZipArchive zip = new ZipArchive(zipStream))
                 {
                     List<string> UsedFolders = new List<string>();
 
@@ -46,11 +46,11 @@ namespace eduReader.Helpers
                         {
                             foreach (int number in Folders)
                             {
-                                string directoryxname = entry.FullName.Substring(0, number);
-                                if (UsedFolders.IndexOf(directoryxname) == -1)
+                                string directoryName = entry.FullName.Substring(0, number);
+                                if (UsedFolders.IndexOf(directoryName) == -1)
                                 {
-                                    await NewFolder.CreateFolderAsync(directoryxname, CreationCollisionOption.OpenIfExists);
-                                    UsedFolders.Add(directoryxname);
+                                    await NewFolder.CreateFolderAsync(directoryName, CreationCollisionOption.OpenIfExists);
+                                    UsedFolders.Add(directoryName);
                                 }
                             }
 
@@ -88,11 +88,11 @@ namespace eduReader.Helpers
 
             IFolder NewFolder = await Mediafolder.CreateFolderAsync(NewFolderName, CreationCollisionOption.OpenIfExists);
 
-            IFile file = await StorageHelper.GeAssessmentItemFile(ZipFileName);
+            IFile file = await StorageHelper.GetAssessmentItemFile(ZipFileName);
 
-            using (Stream memStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
+            using (Stream zipStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
             {
-                using (ZipArchive zip = new ZipArchive(memStream))
+                using (ZipArchive zip = new ZipArchive(zipStream))
                 {
                     List<string> UsedFolders = new List<string>();
 
@@ -120,11 +120,11 @@ namespace eduReader.Helpers
                         {
                             foreach (int number in Folders)
                             {
-                                string directoryxname = FullEntry.Substring(0, number);
-                                if (UsedFolders.IndexOf(directoryxname) == -1)
+                                string directoryName = FullEntry.Substring(0, number);
+                                if (UsedFolders.IndexOf(directoryName) == -1)
                                 {
-                                    await NewFolder.CreateFolderAsync(directoryxname, CreationCollisionOption.OpenIfExists);
-                                    UsedFolders.Add(directoryxname);
+                                    await NewFolder.CreateFolderAsync(directoryName, CreationCollisionOption.OpenIfExists);
+                                    UsedFolders.Add(directoryName);
                                 }
                             }
 

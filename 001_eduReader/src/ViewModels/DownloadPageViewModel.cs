@@ -544,10 +544,10 @@ namespace eduReader.ViewModels
 
             // The licence is looked up by Id in UserLicences, so Item.LicenceId must match one of
             // the listed licences.
-            var IndexedItem = UserLicences[Index].ItemStatus;
+            var IndexedItemStatus = UserLicences[Index].ItemStatus;
 
             //Add to the Queue: Check option'
-            if (IndexedItem == "Queued")
+            if (IndexedItemStatus == "Queued")
             {
                 UserLicences[Index].ItemStatus = "Awaiting Download";
 
@@ -555,7 +555,7 @@ namespace eduReader.ViewModels
                 if (IndexInQueue != -1)
                     Queue.RemoveAt(IndexInQueue);
             }
-            else if (IndexedItem == "Awaiting Download")
+            else if (IndexedItemStatus == "Awaiting Download")
             {
                 UserLicences[Index].ItemStatus = "Queued";
 
@@ -720,12 +720,11 @@ namespace eduReader.ViewModels
         private void UpdateListItems()
         {
             //Update the items in the library
-            var CopiedCollection = UserLicences;
             // A new ObservableCollection over the same items is assigned, so the list control
             // receives a fresh collection and redraws every row, including changed ItemStatus
             // values. The setter already raises the event, so the next line raises it a second
             // time.
-            UserLicences = new ObservableCollection<UserLicences>(CopiedCollection);
+            UserLicences = new ObservableCollection<UserLicences>(UserLicences);
             OnPropertyChanged("UserLicences");
         }
 

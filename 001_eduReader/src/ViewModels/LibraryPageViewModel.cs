@@ -83,7 +83,7 @@ namespace eduReader.ViewModels
                 if (await ConnectivityHelper.IsConnected())
                 {
                     Licences = await RestService.GetUserLicences();
-                    Database.StoreUseLicencesInTable(Licences);
+                    Database.StoreUserLicencesInTable(Licences);
                 }
                 else
                 {

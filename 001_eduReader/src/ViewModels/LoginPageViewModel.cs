@@ -64,7 +64,7 @@ namespace eduReader.ViewModels
             UserLogin = new Command(DoUserLogin);
             UserRegister = new Command(DoUserRegister);
 
-            ULoginCache RememberedUser = Database.CheckForRememeredUser();
+            ULoginCache RememberedUser = Database.CheckForRememberedUser();
 
             if (RememberedUser != null)
             {

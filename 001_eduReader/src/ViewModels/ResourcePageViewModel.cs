@@ -679,11 +679,11 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
         /// Removes the finished resource by reference and starts the new head of Queue, if any.
         /// HandleDownload sets IsDownloading again, so AddToQueue keeps queuing while it runs.
         /// </summary>
-        void CheckQueue(UserResourceLicences LastItemDownloadedId)
+        void CheckQueue(UserResourceLicences LastItemDownloaded)
         {
-            Queue.Remove(LastItemDownloadedId);
+            Queue.Remove(LastItemDownloaded);
 
-            if ((Queue.Count != 0) && (Queue.Count > 0))
+            if (Queue.Count > 0)
             {
                 HandleDownload(Queue[0]);
             }
@@ -701,8 +701,7 @@ private IToastNotificator notificator = DependencyService.Get<IToastNotificator>
 
             try
             {
-                var ItemsFromLocalDb = await RestService.GetMediaOfProduct(StockCode);
-                return ItemsFromLocalDb;
+                return await RestService.GetMediaOfProduct(StockCode);
             }
             catch (Exception EX)
             {

@@ -33,7 +33,7 @@ namespace eduReader.Views
             GetAndAssignUserAssessments();
 
             //Set the on item selected method
-            assessmenttemsList.ItemSelected += (sender, e) =>
+            assessmentItemsList.ItemSelected += (sender, e) =>
             {
                 //Make sure that the current selected item is not null, does happen
                 if (e.SelectedItem == null)
@@ -260,9 +260,9 @@ namespace eduReader.Views
             else
             {
                 //Otherwise set the items
-                assessmenttemsList.ItemsSource = AssessmentHelper.GroupAssessments(AssessmentsToUse);
+                assessmentItemsList.ItemsSource = AssessmentHelper.GroupAssessments(AssessmentsToUse);
 
-                assessmenttemsList.IsVisible = true;
+                assessmentItemsList.IsVisible = true;
             }
 
             stckLoadingIndicator.IsVisible = false;

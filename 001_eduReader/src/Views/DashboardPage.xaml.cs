@@ -174,15 +174,15 @@ namespace eduReader.Views
             try
             {
                 LblSyncMessage.Text = $"Checking for licences to sync";
-                var newTotalNotes = await RestService.GetTotalUserLicences();
-                var totalOfflineLocalNote = Database.GetCountOfStoredLicenses();
+                var newTotalLicences = await RestService.GetTotalUserLicences();
+                var totalOfflineLocalLicences = Database.GetCountOfStoredLicenses();
 
-                if ((!(newTotalNotes == null)) && (!(newTotalNotes == totalOfflineLocalNote)))
+                if ((!(newTotalLicences == null)) && (!(newTotalLicences == totalOfflineLocalLicences)))
                 {
-                    LblSyncMessage.Text = $"Retrieving {newTotalNotes} licences";
-                    var retrievedUserNotes = await RestService.GetUserLicences();
+                    LblSyncMessage.Text = $"Retrieving {newTotalLicences} licences";
+                    var retrievedUserLicences = await RestService.GetUserLicences();
 
-                    Database.StoreUseLicencesInTable(retrievedUserNotes);
+                    Database.StoreUserLicencesInTable(retrievedUserLicences);
                     return true;
                 }
 

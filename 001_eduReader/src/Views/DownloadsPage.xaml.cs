@@ -40,10 +40,10 @@ namespace eduReader.Views
 
 			// Events
 
-			swtchOne.OnChanged += SwitchChanged;
-			swtchTwo.OnChanged += SwitchChanged;
-			swtchThree.OnChanged += SwitchChanged;
-            swtchFour.OnChanged += SwitchChanged;
+			swtchImages.OnChanged += SwitchChanged;
+			swtchAnimations.OnChanged += SwitchChanged;
+			swtchAudio.OnChanged += SwitchChanged;
+            swtchVideos.OnChanged += SwitchChanged;
 
             txtVoucher.Completed += (sender, e) => VM.ClaimVoucher();
 

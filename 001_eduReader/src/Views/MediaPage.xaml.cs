@@ -128,7 +128,7 @@ namespace eduReader.Views
                 string[] GalleryMediaID = MediaItem.GalleryItems.Split(',');
                 List<PublisherMedia> ListOfItems = new List<PublisherMedia>();
                 foreach (string MediaItemId in GalleryMediaID) {
-                    PublisherMedia Image = Database.GetMediaItemByOfflineId(Convert.ToInt32(MediaItemId));
+                    PublisherMedia Image = Database.GetMediaItemById(Convert.ToInt32(MediaItemId));
                     ListOfItems.Add(Image);
                     //if one has not been downloaded yet then show the alert
                     if (!await StorageHelper.CheckMediaItemFileLocation(Image.FileName))

@@ -97,7 +97,7 @@ namespace eduReader.Views
 
                 foreach (var picItem in arrayWithPic)
                 {
-                    var MedItem = Helpers.Database.GetMediaItemByOfflineId(Convert.ToInt32(picItem));
+                    var MedItem = Helpers.Database.GetMediaItemById(Convert.ToInt32(picItem));
                     ListOfItems.Add(MedItem);
 
                     bool IsDownloaded = await eduReader.Helpers.StorageHelper.CheckMediaItemFileLocation(MedItem.FileName);

@@ -49,7 +49,6 @@ namespace eduReader.Views
 			{
 				return;
 			}
-			ListView list = (ListView)sender;
 			UserResourceLicences item = e.SelectedItem as UserResourceLicences;
 
 			if (item.IsDownloaded == true)
@@ -62,8 +61,6 @@ namespace eduReader.Views
 			else if (item.ItemStatus != "Downloading" && item.ItemStatus != "Queued")
 			{
 				((ListView)sender).SelectedItem = null;
-
-				var xlist = Content.Resources;
 
 				bool IsOnline = await eduReader.Helpers.ConnectivityHelper.TestDownloadCapability();
 				bool APIAvailable = await eduReader.Helpers.ConnectivityHelper.CanConnectToApi();

@@ -52,7 +52,7 @@ namespace eduReader.Views
             BookTitle = Title;
             NavigationPage.SetTitleIcon(this, "");
 
-            var bookPagePosition = Database.GetCachedBookPostition(StockCode);
+            var bookPagePosition = Database.GetCachedBookPosition(StockCode);
             int pageNum = bookPagePosition != null ? bookPagePosition.PageNumber : 1;
 
             ListOfBookMediaPages = new List<int>();
@@ -273,7 +273,7 @@ namespace eduReader.Views
                 slide.Minimum = 0;
 
                 IgnoreValueChangeEvent = true;
-                slide.Value = (double)PageNumber;
+                slide.Value = PageNumber;
                 IgnoreValueChangeEvent = false;
 
                 pageLabel.Text = "/" + (PDFTotal - Offset);

@@ -41,7 +41,7 @@ namespace eduReader.Views.Developer
         /// </summary>
         private void BtnListLocalStorage_Clicked(object sender, EventArgs e)
         {
-            Helpers.StorageHelper.ListOoutAllLocalItems();
+            Helpers.StorageHelper.ListOutAllLocalItems();
         }
 
         /// <summary>

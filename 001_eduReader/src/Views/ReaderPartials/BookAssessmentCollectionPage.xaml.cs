@@ -152,8 +152,7 @@ namespace eduReader.Views.ReaderPartials
                 stckLoadingIndicator.IsVisible = true;
                 if (await StorageHelper.CheckForDownloadedAssessment(AssessmentToOpen.AssessmentId + ".zip"))
                 {
-                    var arrPath = await ZipFileHelper.ExtractAssessmentZipFile(AssessmentToOpen.AssessmentId + ".zip");
-                    string FinalLocation = arrPath + "/index.html";
+                    string FinalLocation = await ZipFileHelper.ExtractAssessmentZipFile(AssessmentToOpen.AssessmentId + ".zip") + "/index.html";
                     if (Device.RuntimePlatform == Device.iOS)
                     {
                         Device.BeginInvokeOnMainThread(async () =>

@@ -61,8 +61,7 @@ namespace eduReader.Views.ReaderPartials
 					{
 						try
 						{
-							var filePath = await ZipFileHelper.ExtractZipFile(MediaItem.FileName);
-							string Location = filePath;
+							string Location = await ZipFileHelper.ExtractZipFile(MediaItem.FileName);
 							Location += "/index.html";
 							if (Device.RuntimePlatform == Device.iOS)
 							{
@@ -96,7 +95,7 @@ namespace eduReader.Views.ReaderPartials
 				List<PublisherMedia> ListOfItems = new List<PublisherMedia>();
 				foreach (var item in strList)
 				{
-					var mediaItem = Database.GetMediaItemByOfflineId(Convert.ToInt32(item));
+					var mediaItem = Database.GetMediaItemById(Convert.ToInt32(item));
 					ListOfItems.Add(mediaItem);
 					if (!await StorageHelper.CheckMediaItemFileLocation(mediaItem.FileName))
 					{

@@ -72,7 +72,7 @@ namespace eduReader.Views.ReaderPartials
 
             TapGestureRecognizer BtnAssessmentListTapRecogniser = new TapGestureRecognizer();
             BtnAssessmentListTapRecogniser.Tapped += this.BtnOpenAssessmentListTapRecogniser_Tapped;
-            btnOPenAssessments.GestureRecognizers.Add(BtnAssessmentListTapRecogniser);
+            btnOpenAssessments.GestureRecognizers.Add(BtnAssessmentListTapRecogniser);
 
         }
 

@@ -64,7 +64,7 @@ namespace eduReader.Views.Setup
             {
                 Licences = await RestService.GetUserLicences();
 
-                Database.StoreUseLicencesInTable(Licences);
+                Database.StoreUserLicencesInTable(Licences);
 
                 List<string> alreadyDownloaded = await StorageHelper.GetAllDownloadedBooks();
 
@@ -259,9 +259,9 @@ namespace eduReader.Views.Setup
 
                 var allDownloaded = await StorageHelper.GetAllStoredMediaItems();
 
-                var IdsNotYetDownloaded = mediaItems.Where(x => !allDownloaded.Contains(x.FileName)).ToList();
+                var ItemsNotYetDownloaded = mediaItems.Where(x => !allDownloaded.Contains(x.FileName)).ToList();
 
-                if (IdsNotYetDownloaded.Count <= 0)
+                if (ItemsNotYetDownloaded.Count <= 0)
                 {
                     LdrStepThree.IsVisible = false;
                     GrdStepThree.IsVisible = false;
@@ -420,7 +420,7 @@ namespace eduReader.Views.Setup
 
                 if (percent >= 100)
                 {
-                    this.prgTotal.Progress = ((double)TotalMediaItemsToDownload - (double)queue.Count) / TotalMediaItemsToDownload;
+                    this.prgTotal.Progress = (TotalMediaItemsToDownload - queue.Count) / TotalMediaItemsToDownload;
                     DownloadMediaItem(queue);
                 }
             });
@@ -493,7 +493,7 @@ namespace eduReader.Views.Setup
 
                 if (AllAssessmentSplits == null || AllAssessmentSplits.Count <= 0)
                 {
-                    StepFourcComplete("There were no assessments to download");
+                    StepFourComplete("There were no assessments to download");
                     return;
                 }
 
@@ -566,7 +566,7 @@ namespace eduReader.Views.Setup
 
             if (queue.Count <= 0)
             {
-                StepFourcComplete(null);
+                StepFourComplete(null);
                 return;
             }
 
@@ -621,7 +621,7 @@ namespace eduReader.Views.Setup
 
         }
 
-        private void StepFourcComplete(String status = null)
+        private void StepFourComplete(String status = null)
         {
             if (status == null)
             {
