@@ -23,7 +23,6 @@ namespace eduReader.Droid
 				this.player = new MediaPlayer();
 				this.player.Prepared += (s, e) =>
 				{
-					var duration = this.player.CurrentPosition;
 					this.player.Start();
 				};
 				this.player.Error += (s, e) => {

@@ -22,13 +22,13 @@ namespace eduReader.droid
             // A sticky restart after the process was killed brings no intent, so no download.
             if (intent == null)
                 return StartCommandResult.NotSticky;
-            var url = (intent.GetStringExtra("url")) as string;
+            var url = intent.GetStringExtra("url");
             var storagelocation = JsonConvert.DeserializeObject<StorageLocationClass>(intent.GetStringExtra("storelocation"));
             string videoTitle = intent.GetStringExtra("videoTitle");
             VideoHelper videoHelper = new VideoHelper();
-            videoHelper.DownloadVideoAsync(url, storagelocation, videoTitle).ContinueWith(filePath =>
+            videoHelper.DownloadVideoAsync(url, storagelocation, videoTitle).ContinueWith(download =>
             {
-                MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = filePath.IsFaulted ? null : filePath.Result }, "DownloadFinishMessage");
+                MessagingCenter.Send(new DownloadFinishedMessage() { FilePath = download.IsFaulted ? null : download.Result }, "DownloadFinishMessage");
             });
             return StartCommandResult.Sticky;
         }

@@ -126,9 +126,9 @@ namespace eduReader.Droid
                             {
                                 ca = cf.GenerateCertificate(cert);
                             }
-                            using (var isrgrootx1 = Resources.OpenRawResource(Resource.Raw.ComodoRSAAuthority))
+                            using (var comodoCert = Resources.OpenRawResource(Resource.Raw.ComodoRSAAuthority))
                             {
-                                cf.GenerateCertificate(isrgrootx1);
+                                cf.GenerateCertificate(comodoCert);
                             }
                             //Install the new digital certs to avoid this error
                             var intent = Android.Security.KeyChain.CreateInstallIntent();

@@ -32,7 +32,7 @@ namespace eduReader.Droid
             
             mVideoView.SetVideoPath(FilePath);
             var mController = new CustomMediaController(this, mVideoView);
-            mController.SetMediaPlayer((Android.Widget.MediaController.IMediaPlayerControl)mVideoView);
+            mController.SetMediaPlayer(mVideoView);
             mController.SetAnchorView(mVideoView);
             mVideoView.SetMediaController(mController);
 

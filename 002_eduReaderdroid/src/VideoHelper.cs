@@ -37,7 +37,7 @@ namespace eduReader.droid
                 var notificationManager = Android.App.Application.Context.GetSystemService(Context.NotificationService) as Android.App.NotificationManager;
                 notificationManager.Notify(0, notification);
 
-                string FinalFileitemName = url.ToString().Substring(url.ToString().LastIndexOf('/') + 1);
+                string FinalFileitemName = url.Substring(url.LastIndexOf('/') + 1);
                 string tempFileitemName = FinalFileitemName.Substring(0, FinalFileitemName.IndexOf("."));
                 filePath = System.IO.Path.Combine(storelocation.Path, tempFileitemName + ".tmp");
                 using (MemoryStream memStream = new MemoryStream())
@@ -58,7 +58,7 @@ namespace eduReader.droid
                         while ((count = input.Read(data)) > 0)
                         {
                             total += count;
-                            MessagingCenter.Send((object)((float)total / (float)lenghtOfFile), "DownloadProgressMessage");
+                            MessagingCenter.Send((object)((float)total / lenghtOfFile), "DownloadProgressMessage");
                             output.Write(data, 0, count);
                         }
                         // A length of -1 is one the server did not send.
@@ -71,8 +71,8 @@ namespace eduReader.droid
                                 //RENAMING FROM TMP TO ACTUAL FILE EXTENSION
                                 var cancellationTokenSource = new System.Threading.CancellationTokenSource();
                                 var cancellationToken = cancellationTokenSource.Token;
-                                var filename = await storelocation.GetFileAsync(tempFileitemName + ".tmp", cancellationToken);
-                                await filename.RenameAsync(FinalFileitemName, NameCollisionOption.ReplaceExisting);
+                                var tempFile = await storelocation.GetFileAsync(tempFileitemName + ".tmp", cancellationToken);
+                                await tempFile.RenameAsync(FinalFileitemName, NameCollisionOption.ReplaceExisting);
                                 filePath = System.IO.Path.Combine(storelocation.Path, FinalFileitemName);
                             }
                             catch (Exception e)
