@@ -19,8 +19,8 @@ answers() { curl -sf -o /dev/null --max-time 3 https://www.publisher.example/img
 if answers; then exit 0; fi
 
 # The host names: those the code calls, and the one the start-up TLS check in MainActivity probes.
-SRC=("$ROOT/eduReader/src" "$ROOT/002_eduReaderdroid/src")
-PROBE="$(grep -A8 'void CheckAndInstallTLS' "$ROOT/002_eduReaderdroid/src/MainActivity.cs" | sed -n 's#.*new Uri("https://\([^/"]*\).*#\1#p' | head -1)"
+SRC=("$ROOT/eduReader/src" "$ROOT/eduReader.Droid/src")
+PROBE="$(grep -A8 'void CheckAndInstallTLS' "$ROOT/eduReader.Droid/src/MainActivity.cs" | sed -n 's#.*new Uri("https://\([^/"]*\).*#\1#p' | head -1)"
 HOSTS="$( { echo publisher.example www.publisher.example media-host.example "$PROBE"
   grep -rhoE '(//|")[A-Za-z0-9.-]+\.example' "${SRC[@]}" --include=*.cs | sed 's#^//##; s#^"##'; } | tr ' ' '\n' | grep . | sort -u | tr '\n' ' ')"
 MARK="# eduReader publisher stand-in"
